@@ -11,12 +11,6 @@ namespace VelviFen
     public partial class Focuser : Form
     {
 
-        /// <summary>
-        /// Process-wide lock held around every serial exchange, so an exchange from another handler
-        /// or thread can't interleave its bytes with this one. Each exchange below releases it on
-        /// both the success path and every catch path.
-        /// </summary>
-        static Mutex sermutex = new Mutex();
 
         /// <summary>
         /// Runs on every slider change. Values -1 and 1 start jogging IN or OUT, and 0 stops the

@@ -28,7 +28,6 @@ namespace VelviFen
         private System.Windows.Forms.Timer TempRefreshTimer;
         private CheckBox RefreshTempTimerChkBox;
         private CheckBox RefreshPositionTimerChkBox;
-        private static Mutex sermutex; //class member that can be used to control txmit and rec around SERIAL PORT COMMS
 
 
         /// <summary>

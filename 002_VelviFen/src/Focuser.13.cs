@@ -13,12 +13,6 @@ namespace VelviFen
 {
     public partial class Focuser : System.Windows.Forms.Form
     {
-        /// <summary>
-        /// This serialises access to serialPort1, so that one command's write and read are not
-        /// interleaved with another's. Every path that takes it must release it exactly once, on
-        /// success and in each catch.
-        /// </summary>
-        private static Mutex sermutex;
 
         #region Backlash In
         /// <summary>

@@ -4,12 +4,7 @@ using System.Threading;
 namespace VelviFen {
 	public partial class Focuser : Form {
         /// <summary>
-        /// Created already owned by the thread that runs the static initializer, so other threads
-        /// block on this mutex until that thread releases it.
-        /// </summary>
-        private static Mutex sermutex = new Mutex(true);
-        /// <summary>
-        /// Also starts owned by the initializing thread, as with sermutex.
+        /// Starts owned by the thread that runs the static initializer.
         /// </summary>
         private static Mutex logmutex = new Mutex(true);
 

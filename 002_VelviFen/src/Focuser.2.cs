@@ -6,11 +6,6 @@ namespace VelviFen
 {
     public partial class Focuser : Form
     {
-        /// <summary>
-        /// Static, so one mutex serialises port access for every Focuser form in the process, not
-        /// just this instance.
-        /// </summary>
-        private static Mutex sermutex = new Mutex(); //Prevent thread simultaneously accessing the SerialPort
 
         /// <summary>
         /// Sends ":27#", then polls ":01#" until the controller reports zero, then reads the

@@ -17,16 +17,9 @@ namespace VelviFen
    {
       #region Fields: Public
 
-      public static bool callrefocusnow;
-      public static int tempcompisavailable;
 
-      public static bool LoggingEnabled;
-      public static bool tempLoggingEnabled;
-      public static bool positionLoggingEnabled;
 
-      public static bool updatingstepmodelistbox;
 
-      public static bool joggingTimerActive;
 
 
       #endregion

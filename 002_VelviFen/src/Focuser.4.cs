@@ -10,13 +10,6 @@ namespace VelviFen
 {
 	public partial class Focuser : System.Windows.Forms.Form
 	{
-        /// <summary>
-        /// A named mutex is visible to every process that opens the same name, so all serial
-        /// transactions here and in other holders of "focuser_mutex" are serialized. Each
-        /// transaction holds it from the first DiscardInBuffer to the last, and every catch branch
-        /// releases it before returning.
-        /// </summary>
-        static              Mutex    sermutex = new Mutex(false, "focuser_mutex");
        
 
         /// <summary>

@@ -16,18 +16,7 @@ namespace VelviFen
         public static Int64 focuserpos=0;
         public static Int64 targetposition=0;
         public static Int64 maxSteps = 0;
-        public string RecString;
-        public bool ismoving;
-        public string ComPortName;
-        public bool ConnectedState;
-        private TextBox PositionTxtBx;
         private Button haltbtn;
-        public SerialPort serialPort1;
-        private TextBox StatusMsgBar;
-        /// <summary>
-        /// Static, so one mutex guards the port for every Focuser instance in the process.
-        /// </summary>
-        private static Mutex sermutex = new Mutex();
 
         /// <summary>
         /// Handles the menu command that moves the focuser to the second saved preset. It refuses

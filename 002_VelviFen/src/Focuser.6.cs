@@ -2,12 +2,6 @@ namespace VelviFen
 {
 	public partial class Focuser : System.Windows.Forms.Form
 	{
-        /// <summary>
-        /// Named system mutex, created unowned, that serialises every command/reply exchange on the
-        /// serial port. Because it is named, any process on this machine that opens "SerMutex"
-        /// shares the same lock.
-        /// </summary>
-        private static System.Threading.Mutex sermutex = new System.Threading.Mutex(false, "SerMutex");
 
         /// <summary>
         /// Moves the focuser to preset 4. It only does so when the port is open, the focuser is

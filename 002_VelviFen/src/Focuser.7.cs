@@ -542,9 +542,5 @@ namespace VelviFen
 		}
 			#endregion
 
-		/// <summary>
-		/// The field is static, so one mutex is shared by every Focuser instance in the process.
-		/// </summary>
-		private static System.Threading.Mutex sermutex;
 	}
 }

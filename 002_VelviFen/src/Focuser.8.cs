@@ -7,12 +7,6 @@ namespace VelviFen
 {
     public partial class Focuser : Form
     {
-        /// <summary>
-        /// Guards every command/reply exchange on serialPort1, so a query and its reply are never
-        /// interleaved with another exchange. It must be released on every path that took it,
-        /// including each catch block, or the next WaitOne blocks.
-        /// </summary>
-        private static Mutex sermutex;
 
         #region gotoPreset6MenuItem_Click
         /// <summary>

@@ -9,11 +9,6 @@ namespace VelviFen
 {
     public partial class Focuser : Form
     {   
-        /// <summary>
-        /// Shared by every handler that talks to the controller. Each path here calls WaitOne once
-        /// and ReleaseMutex once, so the lock is never held past the end of a handler.
-        /// </summary>
-        private static Mutex sermutex;
 
         /// <summary>
         /// Sends ":21#" and reads back the probe resolution code. Codes 9 to 12 map to 0.5, 0.25,
