@@ -770,8 +770,9 @@ namespace VelviFen
                                     {
 
                                         // This command carries no value. The choice between the
-                                        // two fixed strings alone sets the state.
-                                        if (value == "True")
+                                        // two fixed strings alone sets the state: the save
+                                        // handler writes C for Celsius and F for Fahrenheit.
+                                        if (value == "C")
                                             l = ":16#";
                                         else
                                             l = ":17#";
@@ -1787,7 +1788,7 @@ namespace VelviFen
                                         }
                                     }
 
-                                    else if (key == "MaxFLimt")
+                                    else if (key == "MaxFLimit")
                                     {
                                         try
                                         {
@@ -1795,9 +1796,7 @@ namespace VelviFen
                                             // with an OverflowException. Values above
                                             // long.MaxValue pass the conversion and then wrap on
                                             // the cast in the default unchecked context, so
-                                            // 18446744073709551615 is stored as -1. The file key
-                                            // is "MaxFLimt", while the setting it fills is
-                                            // MaxFLimit.
+                                            // 18446744073709551615 is stored as -1.
                                             Settings.Default.MaxFLimit = (long)Convert.ToUInt64(value);
 
                                         }

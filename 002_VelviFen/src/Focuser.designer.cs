@@ -388,6 +388,7 @@ namespace VelviFen {
                                                 isString = RecString.Substring(1, (RecString.Length - 2));
 
                                                 tsmode = Convert.ToInt32(isString);
+                                                stepmode = tsmode;
                                                 LogMessageToFile("savesettings: stepmode = " + tsmode.ToString());
 
 

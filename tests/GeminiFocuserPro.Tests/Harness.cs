@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -161,6 +163,45 @@ namespace GeminiFocuserPro.Tests
             form.serialPort1.DiscardInBuffer();
             form.serialPort1.Write(command);
             return form.serialPort1.ReadTo("#").Substring(1);
+        }
+
+        /// <summary>
+        /// Answers the dialogs that open next, in order, as a user would: a DialogResult closes a
+        /// message box, a path is typed into the file dialog and opened.
+        /// </summary>
+        public static void Answer(params object[] answers)
+        {
+            Queue<object> pending = new Queue<object>(answers);
+            HashSet<Form> answered = new HashSet<Form>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && !answered.Contains(f));
+                if (dialog == null)
+                    return;
+                answered.Add(dialog);
+                object answer = pending.Dequeue();
+                if (answer is string path)
+                {
+                    Controls(dialog).Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = path;
+                    Controls(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                }
+                else
+                    dialog.DialogResult = (DialogResult)answer;
+                if (pending.Count == 0)
+                    timer.Dispose();
+            };
+            timer.Start();
+        }
+
+        static IEnumerable<Control> Controls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control inner in Controls(c))
+                    yield return inner;
+            }
         }
 
         /// <summary>Keeps the window's messages flowing until the stand-in stops moving.</summary>
