@@ -44,6 +44,7 @@ namespace GeminiFocuserPro.Tests
         static Harness()
         {
             Directory.CreateDirectory(LogFolder);
+            File.WriteAllText(CommandLog, "");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Temp, "data"));
             Script("start", Port, "--log", CommandLog, "--rate", "2000");
             Thread ui = new Thread(() => { foreach (Action a in queue.GetConsumingEnumerable()) a(); });
