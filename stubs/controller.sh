@@ -8,7 +8,7 @@
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 shim="$here/ptyshim/ptyshim.so"
-[ -f "$shim" ] || gcc -shared -fPIC -O2 -o "$shim" "$here/ptyshim/ptyshim.c" -ldl
+[ "$shim" -nt "$here/ptyshim/ptyshim.c" ] || gcc -shared -fPIC -O2 -o "$shim" "$here/ptyshim/ptyshim.c" -ldl
 action=$1
 port=${2:-/dev/ttyUSB9}
 pidfile="${TMPDIR:-/tmp}/focuser-standin-$(basename "$port").pid"

@@ -218,6 +218,15 @@ namespace VelviFen
                         LogMessageToFile("restoreFromFile: No response from controller");
                     }
 
+                    // Nothing is restored while the focuser still moves after the halt above.
+                    if (ismoving)
+                    {
+                        LogMessageToFile("restoreFromFile: ERROR Focuser is moving");
+                        StatusMsgBar.Text = "Please wait till the focuser has stopped moving";
+                        StatusMsgBar.Update();
+                        return;
+                    }
+
                     LogMessageToFile("restoreFromFile: Focuser is not moving");
 
                     // Cancelling here or at the next prompt returns before the file is opened. The
@@ -261,8 +270,9 @@ namespace VelviFen
                         bool endoffile = false;
                         bool applicationsection = false;
                         // The file is read line by line as text. It is closed explicitly both
-                        // after the loop and on the wrong-format return.
-                        System.IO.StreamReader sr = new System.IO.StreamReader(ofd.FileName);
+                        // after the loop and on the wrong-format return, and on every other way
+                        // out of this block, a serial error or an exception, by the using.
+                        using System.IO.StreamReader sr = new System.IO.StreamReader(ofd.FileName);
                         LogMessageToFile("restoreFromFile: File = " + ofd.FileName);
                         // endoffile is never set to true, so the loop ends only through the break
                         // above or the return on an unrecognised header.
@@ -1962,20 +1972,24 @@ namespace VelviFen
                         }
 
 
-                        // Both the reader and the dialog are released only on the path where a
+                        // Both the reader and the dialog are released here on the path where a
                         // file was chosen and read through to the end or to a blank line.
                         sr.Close();
                         ofd.Dispose();
                     }
+                    else
+                    {
+                        // No file was chosen: nothing was restored, so nothing is saved to EEPROM,
+                        // the controller is not reset and the application stays open.
+                        LogMessageToFile("restoreFromFile: User has cancelled the file selection");
+                        return;
+                    }
 
-
-                    // This line is also logged when the dialog was not confirmed and no file was
-                    // opened.
                     LogMessageToFile("restoreFromFile: File closed");
 
 
-                    // From here the method always continues with the save, the reset and the
-                    // close, unless a serial error ends it first.
+                    // From here the method continues with the save, the reset and the close,
+                    // unless a serial error ends it first.
                     LogMessageToFile("restoreFromFile: Step2: Save Controller Settings and Reboot Controller");
                     // The file has been applied at this point. The dialog has only an OK button,
                     // so nothing from here on can be cancelled.

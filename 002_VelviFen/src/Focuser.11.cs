@@ -398,11 +398,9 @@ namespace VelviFen
                                     serialPort1.RtsEnable = true;
                                 }
 
-                                // The buffer is discarded after the write as well as before it.
-                                // Any bytes already received when the discard runs are dropped, so
-                                // ReadTo only sees what arrives afterwards.
+                                // The buffer is discarded before the write only, so a reply that
+                                // arrives at once is still there for ReadTo.
                                 serialPort1.Write(command);
-                                serialPort1.DiscardInBuffer();
                                 // ReadTo blocks until '#' arrives or ReadTimeout expires, and on
                                 // timeout it throws TimeoutException, which is handled below. The
                                 // returned text excludes the '#'.
@@ -473,14 +471,22 @@ namespace VelviFen
                                 // the trailing '#'.
                                 RecString = RecString + "#";
                                 LogMessageToFile("jogBar: response = " + RecString);
-                                // Convert.ToInt32 throws FormatException for a non-numeric body.
-                                // This statement sits outside the try blocks, so such an exception
-                                // propagates out of the handler.
-                                VelviFen.Focuser.focuserpos = Convert.ToInt32(RecString.Substring(1, RecString.Length - 2));
-                                // The static position is updated first, then mirrored to the text
-                                // box.
-                                PositionTxtBx.Text = VelviFen.Focuser.focuserpos.ToString();
-                                PositionTxtBx.Update();
+                                // Convert.ToInt32 throws FormatException for a non-numeric body,
+                                // which is reported like the halt handler does.
+                                try
+                                {
+                                    VelviFen.Focuser.focuserpos = Convert.ToInt32(RecString.Substring(1, RecString.Length - 2));
+                                    // The static position is updated first, then mirrored to the
+                                    // text box.
+                                    PositionTxtBx.Text = VelviFen.Focuser.focuserpos.ToString();
+                                    PositionTxtBx.Update();
+                                }
+                                catch (FormatException)
+                                {
+                                    StatusMsgBar.Text = "Conversion error for Get Position";
+                                    StatusMsgBar.Update();
+                                    LogMessageToFile("jogBar: Error converting focuser position : " + RecString);
+                                }
                             }
                             else
                             {

@@ -253,6 +253,8 @@ namespace VelviFen
                         // Gives the controller time to begin the move before the first status
                         // query. Querying at once could read idle and skip the wait loop.
                         PauseForTime(0, 250);
+                        // The move has been sent, so it counts as moving until a reply says it has stopped.
+                        ismoving = true;
 
                         //Wait whilst focuser is moving
                         //First read to check this has been set

@@ -262,6 +262,8 @@ namespace VelviFen
                             // poll, so that a "not moving" reply is less likely to be read before
                             // motion begins.
                             PauseForTime(0, 250); //pause 250 milliseconds before checking if arrived
+                            // The move has been sent, so it counts as moving until a reply says it has stopped.
+                            ismoving = true;
 
                             LogMessageToFile("gotopreset2: Get if focuser is moving");
 
@@ -330,7 +332,7 @@ namespace VelviFen
                             }
 
                             
-                            // An empty reply leaves ismoving unchanged.
+                            // An empty reply leaves ismoving true.
                             if (RecString != "")
                             {
                                 RecString += "#";

@@ -237,6 +237,8 @@ namespace VelviFen
                             // A short pause before the first poll, so the controller has started
                             // the move when it is asked whether it is moving.
                             PauseForTime(0, 250);
+                            // The move has been sent, so it counts as moving until a reply says it has stopped.
+                            ismoving = true;
                             //////check moving
                             LogMessageToFile(ROUTINENAME + ": Get if focuser is moving");
                             // Same exchange as the first moving query, using the same mutex,
@@ -304,8 +306,7 @@ namespace VelviFen
                                 return;
                             }
                             // The parsing here matches the first query. An empty or unparsable
-                            // reply leaves ismoving unchanged, so the wait loop below may start or
-                            // be skipped based on the earlier value.
+                            // reply leaves ismoving true, so the wait loop below starts.
                             if ((RecString != ""))
                             {
                                 RecString = (RecString + "#");

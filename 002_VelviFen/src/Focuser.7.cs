@@ -226,6 +226,8 @@ namespace VelviFen
 							// normal response time is 125mS so give 250mS
 							haltbtn.Focus ();
 							PauseForTime (0, 250);
+							// The move has been sent, so it counts as moving until a reply says it has stopped.
+							ismoving = true;
 
 							LogMessageToFile (strFunction + ": Get if focuser is moving");
 							// 1st time Check if focuser is moving

@@ -242,6 +242,8 @@ namespace VelviFen
                             // the first moving query below could report idle and the wait loop
                             // would be skipped.
                             PauseForTime(0, 250);   // pause for 250ms - time for state to change to moving
+                            // The move has been sent, so it counts as moving until a reply says it has stopped.
+                            ismoving = true;
 
                             #region get if focuser is Moving
                             LogMessageToFile(strCommand + ": Get if focuser is moving");

@@ -44,6 +44,18 @@ namespace VelviFen
                 if (ConnectedState == true)
                 {
                     LogMessageToFile("SetPosition: ConnectedState is true");
+                    // Only a whole number from 0 to the controller's max steps is sent; anything
+                    // else puts the last known position back in the box, as for an empty box.
+                    long newposition;
+                    if (!long.TryParse(PositionTxtBx.Text, out newposition) || newposition < 0 || newposition > maxSteps)
+                    {
+                        LogMessageToFile("SetPosition: ERROR: FOCUSER POSITION IS NOT A NUMBER FROM 0 TO MAXSTEPS: " + PositionTxtBx.Text);
+                        PositionTxtBx.Text = focuserpos.ToString();
+                        PositionTxtBx.Update();
+                        StatusMsgBar.Text = "Error: Focuser position must be a number from 0 to " + maxSteps.ToString();
+                        StatusMsgBar.Update();
+                        return;
+                    }
                     LogMessageToFile("SetPosition: Check Confirm SetPosSetMaxPos Dialog if setting is enabled");
                     if (Properties.Settings.Default.ConfirmDialogSetPosSetMaxPos == true)
                     {
@@ -66,9 +78,8 @@ namespace VelviFen
                     StatusMsgBar.Text = "Setting new position: "+PositionTxtBx.Text;
                     StatusMsgBar.Update();
 
-                    // The typed text goes into the frame unchecked, so a value of 1234 gives
-                    // ":311234#"; anything typed, signs and letters included, is sent as is.
-                    var commandstring = ":31" + PositionTxtBx.Text + "#";
+                    // The checked number goes into the frame, so a value of 1234 gives ":311234#".
+                    var commandstring = ":31" + newposition.ToString() + "#";
 
                     try
                     {

@@ -168,9 +168,10 @@ namespace GeminiFocuserPro.Tests
 
         /// <summary>
         /// Answers the dialogs that open next, in order, as a user would: a DialogResult closes a
-        /// message box, a path is typed into the file dialog and opened.
+        /// message box, a path is typed into the file dialog and opened. Disposing the returned
+        /// timer drops the answers that no dialog took.
         /// </summary>
-        public static void Answer(params object[] answers)
+        public static IDisposable Answer(params object[] answers)
         {
             Queue<object> pending = new Queue<object>(answers);
             HashSet<Form> answered = new HashSet<Form>();
@@ -193,6 +194,7 @@ namespace GeminiFocuserPro.Tests
                     timer.Dispose();
             };
             timer.Start();
+            return timer;
         }
 
         static IEnumerable<Control> Controls(Control parent)

@@ -21,7 +21,7 @@ namespace GeminiFocuserPro.Tests
         }
 
         [Fact]
-        public void SetPositionSendsTheTypedPositionAndAnEmptyBoxSendsNothing()
+        public void SetPositionSendsTheTypedPositionAndAnEmptyOrInvalidBoxSendsNothing()
         {
             SaveSettings("ConfirmDialogSetPosSetMaxPos", false);
             Exchange(":31100#");
@@ -38,6 +38,12 @@ namespace GeminiFocuserPro.Tests
                 Call(form, "SetPosition_Click");
                 Assert.Equal(VelviFen.Focuser.focuserpos.ToString(), position.Text);
                 Assert.Equal("Error: Focuser position value in textbox was null", Status(form));
+                foreach (string typed in new[] { "abc", "10001" })
+                {
+                    position.Text = typed;
+                    Call(form, "SetPosition_Click");
+                    Assert.Equal(VelviFen.Focuser.focuserpos.ToString(), position.Text);
+                }
                 Assert.Equal(sent, new FileInfo(CommandLog).Length);
             });
         }
@@ -128,7 +134,12 @@ namespace GeminiFocuserPro.Tests
                 TrackBar jog = Field<TrackBar>(form, "jogBar");
                 jog.Value = 1;
                 Pause(300);
-                jog.Value = 0;
+                // A host that reaches its discard late: the position reply is already in by then.
+                Environment.SetEnvironmentVariable("PTYSHIM_FLUSH_DELAY_MS", "100");
+                using (Answer(DialogResult.OK))
+                    try { jog.Value = 0; }
+                    finally { Environment.SetEnvironmentVariable("PTYSHIM_FLUSH_DELAY_MS", null); }
+                Assert.True(form.ConnectedState, "still connected");
                 Assert.Equal("0", Ask(form, ":01#"));
                 long position = long.Parse(Field<TextBox>(form, "PositionTxtBx").Text);
                 Assert.True(position > 2000, "jogged out to " + position);

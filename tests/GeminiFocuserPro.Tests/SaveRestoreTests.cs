@@ -60,6 +60,21 @@ namespace GeminiFocuserPro.Tests
         }
 
         [Fact]
+        public void CancellingTheFileChoiceRestoresNothingAndKeepsTheProgramOpen()
+        {
+            SaveSettings();
+            long sent = new FileInfo(CommandLog).Length;
+            WithForm(form =>
+            {
+                Connect(form);
+                using (Answer(DialogResult.OK, DialogResult.OK, DialogResult.Cancel, DialogResult.OK, DialogResult.OK))
+                    Call(form, "restoreFromFileMenuItem_Click");
+                Assert.False(form.IsDisposed, "closed");
+            });
+            Assert.DoesNotContain(":48#", File.ReadAllText(CommandLog).Substring((int)sent));
+        }
+
+        [Fact]
         public void AnUnknownApplicationKeyIsOnlyLoggedAndTheLinesAfterItApply()
         {
             SaveSettings("PresetPosition2", "1", "loggingerrors", true);

@@ -300,13 +300,13 @@ namespace ASCOM.GeminiFocuserPro
             newCulture = CultureInfo.CreateSpecificCulture("en-US");
             newICCulture = CultureInfo.CreateSpecificCulture("en-US");
 
-            // Ports are appended to the list on each Load. FindString matches a case-insensitive
-            // prefix and takes the first hit, so a saved "COM1" selects "COM10" if that is listed
-            // first. If the saved port is absent, nothing is selected and OK stores "(None)".
+            // Ports are appended to the list on each Load. FindStringExact matches the whole name,
+            // so a saved "COM1" never selects "COM10". If the saved port is absent, nothing is
+            // selected and OK stores "(None)".
             object[] portNames = SerialPort.GetPortNames();
             comboBoxComPort.Items.AddRange(portNames);
             ComPortName = Settings.Default.MyComPort;
-            int portIndex = comboBoxComPort.FindString(ComPortName);
+            int portIndex = comboBoxComPort.FindStringExact(ComPortName);
             if (portIndex >= 0)
             {
                 comboBoxComPort.SelectedIndex = portIndex;
@@ -475,7 +475,7 @@ namespace ASCOM.GeminiFocuserPro
         /// Max travel rules, applied in this order: a value below the current position becomes
         /// position + 10; otherwise the value is raised to at least 1024. With position 5000,
         /// typing 3000 gives 5010. With position 500, typing 800 gives 1024, and typing 400 gives
-        /// 510, because the 1024 floor is skipped. Empty or non-numeric text resets to 10000.
+        /// 510, because the 1024 floor is skipped. Empty, non-numeric or too long text resets to 10000.
         /// </summary>
         private void MaxPosTxtBox_Leave(object sender, EventArgs e)
         {
@@ -496,7 +496,7 @@ namespace ASCOM.GeminiFocuserPro
                 MaxSteps.Text = maxsteps.ToString();
                 MaxSteps.Update();
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 maxsteps = 10000;
                 Settings.Default.MaxStep = maxsteps;
@@ -525,6 +525,13 @@ namespace ASCOM.GeminiFocuserPro
                     newPosition = maxsteps - 100;
                 }
                 focusposition = newPosition;
+                Settings.Default.FocuserPosition = focusposition;
+                Settings.Default.Save();
+                CurrentPostion.Text = focusposition.ToString();
+            }
+            catch (OverflowException)
+            {
+                focusposition = maxsteps - 100;
                 Settings.Default.FocuserPosition = focusposition;
                 Settings.Default.Save();
                 CurrentPostion.Text = focusposition.ToString();
@@ -560,6 +567,13 @@ namespace ASCOM.GeminiFocuserPro
                 inStepsTxtBox.Text = backlashinsteps.ToString();
                 Settings.Default.Save();
             }
+            catch (OverflowException)
+            {
+                backlashinsteps = 255;
+                Settings.Default.BacklashStepsIn = backlashinsteps;
+                inStepsTxtBox.Text = backlashinsteps.ToString();
+                Settings.Default.Save();
+            }
             catch (FormatException)
             {
                 backlashinsteps = 0;
@@ -585,6 +599,13 @@ namespace ASCOM.GeminiFocuserPro
                 {
                     backlashoutsteps = 255;
                 }
+                Settings.Default.BacklashStepsOut = backlashoutsteps;
+                outStepsTxtBox.Text = backlashoutsteps.ToString();
+                Settings.Default.Save();
+            }
+            catch (OverflowException)
+            {
+                backlashoutsteps = 255;
                 Settings.Default.BacklashStepsOut = backlashoutsteps;
                 outStepsTxtBox.Text = backlashoutsteps.ToString();
                 Settings.Default.Save();
