@@ -103,13 +103,13 @@ namespace GeminiFocuserPro.Tests
                 using (SetupDialogForm form = new SetupDialogForm(new TraceLogger("", "GeminiFocuserProTests")))
                 {
                     form.Show();
-                    Field<TextBox>(form, "CurrentPostion").Text = "12000";
-                    Call(form, "CurrentPostionTxtBox_Leave");
+                    Field<TextBox>(form, "CurrentPositionTxtBox").Text = "12000";
+                    Call(form, "CurrentPositionTxtBox_Leave");
                     Assert.Equal(9900, settings["FocuserPosition"]);
 
-                    Field<TextBox>(form, "MaxSteps").Text = "3000";
+                    Field<TextBox>(form, "MaxPosTxtBox").Text = "3000";
                     Call(form, "MaxPosTxtBox_Leave");
-                    Assert.Equal("9910", Field<TextBox>(form, "MaxSteps").Text);
+                    Assert.Equal("9910", Field<TextBox>(form, "MaxPosTxtBox").Text);
 
                     Field<TextBox>(form, "inStepsTxtBox").Text = "300";
                     Call(form, "inStepsTxtBox_Leave");

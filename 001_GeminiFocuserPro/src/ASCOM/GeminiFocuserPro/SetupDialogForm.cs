@@ -46,11 +46,9 @@ namespace ASCOM.GeminiFocuserPro
         private System.ComponentModel.IContainer components;
         private Button cmdOK;
         private Button cmdCancel;
-        private Label ComPortlbl;
         private CheckBox ReverseDirectionChkBox;
         private ListBox stepmodeListBox;
         private Label StepModeLbl;
-        private CheckBox CoilPwrChkBox;
         private CheckBox TFTDisplayChkBox;
         private Label ComPortSpeedlbl;
         private CheckBox ResetControllerChkBox;
@@ -62,7 +60,7 @@ namespace ASCOM.GeminiFocuserPro
         private ToolStripMenuItem englishToolStripMenuItem;
         private ToolStripMenuItem germanToolStripMenuItem;
         private ToolStripMenuItem czechToolStripMenuItem;
-        private ToolStripMenuItem greekToolStriprdupdateonconnectchkboxMenuItem;
+        private ToolStripMenuItem greekToolStripMenuItem;
         private ToolStripMenuItem italianToolStripMenuItem;
         private ToolStripMenuItem polishToolStripMenuItem;
         private ToolStripMenuItem russianToolStripMenuItem;
@@ -104,36 +102,31 @@ namespace ASCOM.GeminiFocuserPro
         private Label tempoffsetlbl;
         private TabPage backlashtab;
         private TabPage delaytab;
-        private CheckBox outChkBox;
-        private CheckBox inChkBox;
         private GroupBox delayslbl;
         private Label delayaftermovelbl;
         private Label delayserialtimeoutlbl;
         private Label delayonconnectlbl;
-        private GroupBox focusersettingslbl;
-        private Label maxstepslbl;
-        private Label initfocusposlbl;
         private CheckBox updatedisplaytimechkbox;
         private CheckBox UpdateLCDWhenMovingChkBox;
         private TextBox oledpageoptiontxtbox;
-        private Label label1;
+        private Label titlelbl;
         private CheckBox DelayedDisplayUpdatechkbox;
         private CheckBox EnableDisplayChkBox;
         private GroupBox displayoptionsgrpbx;
         private PictureBox picASCOM;
-        private Label label2;
+        private Label ComPortlbl;
         private ComboBox comboBoxComPort;
-        private TextBox CurrentPostion;
-        private Label label3;
+        private TextBox CurrentPositionTxtBox;
+        private Label initfocusposlbl;
         private Label label4;
         private Label label5;
-        private Label label6;
-        private TextBox MaxSteps;
+        private Label maxstepslbl;
+        private TextBox MaxPosTxtBox;
         private Label label7;
         private LinkLabel NeedHelpLink;
         private CheckBox upDateMaxStepPositionOnConnectchkbox;
-        private GroupBox groupBox1;
-        private CheckBox checkBox4;
+        private GroupBox focusersettingslbl;
+        private CheckBox CoilPwrChkBox;
         private GroupBox MotorgroupBox;
         private CheckBox updatemsonconnectchkbox;
         private RadioButton MotoSlow;
@@ -142,12 +135,12 @@ namespace ASCOM.GeminiFocuserPro
         private CheckBox ReverseMotor;
         private GroupBox BacklashgroupBox;
         private CheckBox SendBLOnConnect;
-        private Label label10;
-        private Label label9;
+        private Label outStepslbl;
+        private Label inStepslbl;
         private TextBox outStepsTxtBox;
         private TextBox inStepsTxtBox;
-        private CheckBox checkBox3;
-        private CheckBox checkBox2;
+        private CheckBox outChkBox;
+        private CheckBox inChkBox;
 
         public static string BTNCLOSE = "Close";
         public static string LBLLCDPAGETIME = "LCD Page Time";
@@ -233,7 +226,7 @@ namespace ASCOM.GeminiFocuserPro
                     {
                         trimmedName += ComPortName[i];
                     }
-                    ComPortName = trimmedName ?? "";
+                    ComPortName = trimmedName;
                 }
                 Settings.Default.MyComPort = ComPortName;
                 Settings.Default.Save();
@@ -313,9 +306,9 @@ namespace ASCOM.GeminiFocuserPro
             }
 
             maxsteps = Settings.Default.MaxStep;
-            MaxSteps.Text = maxsteps.ToString();
+            MaxPosTxtBox.Text = maxsteps.ToString();
             focusposition = Settings.Default.FocuserPosition;
-            CurrentPostion.Text = focusposition.ToString();
+            CurrentPositionTxtBox.Text = focusposition.ToString();
             delayonconnect = Settings.Default.DelayOnConnect;
             serialreadtimeout = Settings.Default.SerialPortReadTimeout;
             delayaftermove = Settings.Default.DelayAfterMove;
@@ -346,7 +339,7 @@ namespace ASCOM.GeminiFocuserPro
             }
         }
 
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void NeedHelpLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             OpenNeedHelpForm();
         }
@@ -368,7 +361,7 @@ namespace ASCOM.GeminiFocuserPro
             helpForm.WindowState = FormWindowState.Normal;
         }
 
-        private void checkBox3_CheckedChanged(object sender, EventArgs e)
+        private void outChkBox_CheckedChanged(object sender, EventArgs e)
         {
         }
 
@@ -377,7 +370,7 @@ namespace ASCOM.GeminiFocuserPro
         /// sign or decimal point can't be typed. Enter is swallowed rather than inserted; the value
         /// is checked on Leave instead.
         /// </summary>
-        private void CurrentPostionTxtBox_KeyPress(object sender, KeyPressEventArgs e)
+        private void CurrentPositionTxtBox_KeyPress(object sender, KeyPressEventArgs e)
         {
             if (e.KeyChar == '\r')
             {
@@ -481,7 +474,7 @@ namespace ASCOM.GeminiFocuserPro
         {
             try
             {
-                int newMax = int.Parse(MaxSteps.Text, newICCulture);
+                int newMax = int.Parse(MaxPosTxtBox.Text, newICCulture);
                 if (newMax < focusposition)
                 {
                     newMax = focusposition + 10;
@@ -493,16 +486,16 @@ namespace ASCOM.GeminiFocuserPro
                 maxsteps = newMax;
                 Settings.Default.MaxStep = maxsteps;
                 Settings.Default.Save();
-                MaxSteps.Text = maxsteps.ToString();
-                MaxSteps.Update();
+                MaxPosTxtBox.Text = maxsteps.ToString();
+                MaxPosTxtBox.Update();
             }
             catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 maxsteps = 10000;
                 Settings.Default.MaxStep = maxsteps;
                 Settings.Default.Save();
-                MaxSteps.Text = maxsteps.ToString();
-                MaxSteps.Update();
+                MaxPosTxtBox.Text = maxsteps.ToString();
+                MaxPosTxtBox.Update();
             }
         }
 
@@ -511,11 +504,11 @@ namespace ASCOM.GeminiFocuserPro
         /// with maxsteps 10000, typing 12000 gives 9900. Empty or non-numeric text falls back to
         /// 5000, which is not checked against maxsteps.
         /// </summary>
-        private void CurrentPostionTxtBox_Leave(object sender, EventArgs e)
+        private void CurrentPositionTxtBox_Leave(object sender, EventArgs e)
         {
             try
             {
-                int newPosition = int.Parse(CurrentPostion.Text, newICCulture);
+                int newPosition = int.Parse(CurrentPositionTxtBox.Text, newICCulture);
                 if (newPosition < 0)
                 {
                     newPosition = 0;
@@ -527,21 +520,21 @@ namespace ASCOM.GeminiFocuserPro
                 focusposition = newPosition;
                 Settings.Default.FocuserPosition = focusposition;
                 Settings.Default.Save();
-                CurrentPostion.Text = focusposition.ToString();
+                CurrentPositionTxtBox.Text = focusposition.ToString();
             }
             catch (OverflowException)
             {
                 focusposition = maxsteps - 100;
                 Settings.Default.FocuserPosition = focusposition;
                 Settings.Default.Save();
-                CurrentPostion.Text = focusposition.ToString();
+                CurrentPositionTxtBox.Text = focusposition.ToString();
             }
             catch (FormatException)
             {
                 focusposition = 5000;
                 Settings.Default.FocuserPosition = focusposition;
                 Settings.Default.Save();
-                CurrentPostion.Text = focusposition.ToString();
+                CurrentPositionTxtBox.Text = focusposition.ToString();
             }
         }
 
@@ -687,20 +680,20 @@ namespace ASCOM.GeminiFocuserPro
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SetupDialogForm));
             this.cmdOK = new Button();
             this.cmdCancel = new Button();
-            this.label1 = new Label();
+            this.titlelbl = new Label();
             this.picASCOM = new PictureBox();
-            this.label2 = new Label();
+            this.ComPortlbl = new Label();
             this.comboBoxComPort = new ComboBox();
-            this.CurrentPostion = new TextBox();
-            this.label3 = new Label();
+            this.CurrentPositionTxtBox = new TextBox();
+            this.initfocusposlbl = new Label();
             this.label4 = new Label();
             this.label5 = new Label();
-            this.label6 = new Label();
-            this.MaxSteps = new TextBox();
+            this.maxstepslbl = new Label();
+            this.MaxPosTxtBox = new TextBox();
             this.label7 = new Label();
             this.NeedHelpLink = new LinkLabel();
-            this.checkBox4 = new CheckBox();
-            this.groupBox1 = new GroupBox();
+            this.CoilPwrChkBox = new CheckBox();
+            this.focusersettingslbl = new GroupBox();
             this.upDateMaxStepPositionOnConnectchkbox = new CheckBox();
             this.MotorgroupBox = new GroupBox();
             this.ReverseMotor = new CheckBox();
@@ -709,15 +702,15 @@ namespace ASCOM.GeminiFocuserPro
             this.MotoSlow = new RadioButton();
             this.updatemsonconnectchkbox = new CheckBox();
             this.BacklashgroupBox = new GroupBox();
-            this.checkBox2 = new CheckBox();
-            this.checkBox3 = new CheckBox();
+            this.inChkBox = new CheckBox();
+            this.outChkBox = new CheckBox();
             this.inStepsTxtBox = new TextBox();
             this.outStepsTxtBox = new TextBox();
-            this.label9 = new Label();
-            this.label10 = new Label();
+            this.inStepslbl = new Label();
+            this.outStepslbl = new Label();
             this.SendBLOnConnect = new CheckBox();
             ((System.ComponentModel.ISupportInitialize)(this.picASCOM)).BeginInit();
-            this.groupBox1.SuspendLayout();
+            this.focusersettingslbl.SuspendLayout();
             this.MotorgroupBox.SuspendLayout();
             this.BacklashgroupBox.SuspendLayout();
             this.SuspendLayout();
@@ -750,15 +743,15 @@ namespace ASCOM.GeminiFocuserPro
             this.cmdCancel.UseVisualStyleBackColor = true;
             this.cmdCancel.Click += new EventHandler(this.cmdCancel_Click);
             // 
-            // label1
+            // titlelbl
             // 
-            this.label1.Font = new Font("黑体", 15F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            this.label1.Location = new Point(35, 28);
-            this.label1.Margin = new Padding(4, 0, 4, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(378, 46);
-            this.label1.TabIndex = 2;
-            this.label1.Text = "Gemini Automatic Focuser ";
+            this.titlelbl.Font = new Font("黑体", 15F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.titlelbl.Location = new Point(35, 28);
+            this.titlelbl.Margin = new Padding(4, 0, 4, 0);
+            this.titlelbl.Name = "titlelbl";
+            this.titlelbl.Size = new Size(378, 46);
+            this.titlelbl.TabIndex = 2;
+            this.titlelbl.Text = "Gemini Automatic Focuser ";
             // 
             // picASCOM
             // 
@@ -775,16 +768,16 @@ namespace ASCOM.GeminiFocuserPro
             this.picASCOM.Click += new EventHandler(this.BrowseToAscom);
             this.picASCOM.DoubleClick += new EventHandler(this.BrowseToAscom);
             // 
-            // label2
+            // ComPortlbl
             // 
-            this.label2.AutoSize = true;
-            this.label2.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
-            this.label2.Location = new Point(56, 74);
-            this.label2.Margin = new Padding(4, 0, 4, 0);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(71, 15);
-            this.label2.TabIndex = 5;
-            this.label2.Text = "Com Port";
+            this.ComPortlbl.AutoSize = true;
+            this.ComPortlbl.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
+            this.ComPortlbl.Location = new Point(56, 74);
+            this.ComPortlbl.Margin = new Padding(4, 0, 4, 0);
+            this.ComPortlbl.Name = "ComPortlbl";
+            this.ComPortlbl.Size = new Size(71, 15);
+            this.ComPortlbl.TabIndex = 5;
+            this.ComPortlbl.Text = "Com Port";
             // 
             // comboBoxComPort
             // 
@@ -795,26 +788,26 @@ namespace ASCOM.GeminiFocuserPro
             this.comboBoxComPort.Size = new Size(119, 23);
             this.comboBoxComPort.TabIndex = 7;
             // 
-            // CurrentPostion
+            // CurrentPositionTxtBox
             // 
-            this.CurrentPostion.Font = new Font("微软雅黑", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
-            this.CurrentPostion.Location = new Point(93, 25);
-            this.CurrentPostion.Name = "CurrentPostion";
-            this.CurrentPostion.Size = new Size(119, 27);
-            this.CurrentPostion.TabIndex = 8;
-            this.CurrentPostion.Text = "5000";
-            this.CurrentPostion.KeyPress += new KeyPressEventHandler(this.CurrentPostionTxtBox_KeyPress);
-            this.CurrentPostion.Leave += new EventHandler(this.CurrentPostionTxtBox_Leave);
+            this.CurrentPositionTxtBox.Font = new Font("微软雅黑", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
+            this.CurrentPositionTxtBox.Location = new Point(93, 25);
+            this.CurrentPositionTxtBox.Name = "CurrentPositionTxtBox";
+            this.CurrentPositionTxtBox.Size = new Size(119, 27);
+            this.CurrentPositionTxtBox.TabIndex = 8;
+            this.CurrentPositionTxtBox.Text = "5000";
+            this.CurrentPositionTxtBox.KeyPress += new KeyPressEventHandler(this.CurrentPositionTxtBox_KeyPress);
+            this.CurrentPositionTxtBox.Leave += new EventHandler(this.CurrentPositionTxtBox_Leave);
             // 
-            // label3
+            // initfocusposlbl
             // 
-            this.label3.AutoSize = true;
-            this.label3.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
-            this.label3.Location = new Point(20, 31);
-            this.label3.Name = "label3";
-            this.label3.Size = new Size(63, 15);
-            this.label3.TabIndex = 9;
-            this.label3.Text = "Postion";
+            this.initfocusposlbl.AutoSize = true;
+            this.initfocusposlbl.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
+            this.initfocusposlbl.Location = new Point(20, 31);
+            this.initfocusposlbl.Name = "initfocusposlbl";
+            this.initfocusposlbl.Size = new Size(63, 15);
+            this.initfocusposlbl.TabIndex = 9;
+            this.initfocusposlbl.Text = "Postion";
             // 
             // label4
             // 
@@ -832,26 +825,26 @@ namespace ASCOM.GeminiFocuserPro
             this.label5.Size = new Size(0, 15);
             this.label5.TabIndex = 13;
             // 
-            // label6
+            // maxstepslbl
             // 
-            this.label6.AutoSize = true;
-            this.label6.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
-            this.label6.Location = new Point(267, 31);
-            this.label6.Name = "label6";
-            this.label6.Size = new Size(71, 15);
-            this.label6.TabIndex = 12;
-            this.label6.Text = "MaxSteps";
+            this.maxstepslbl.AutoSize = true;
+            this.maxstepslbl.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
+            this.maxstepslbl.Location = new Point(267, 31);
+            this.maxstepslbl.Name = "maxstepslbl";
+            this.maxstepslbl.Size = new Size(71, 15);
+            this.maxstepslbl.TabIndex = 12;
+            this.maxstepslbl.Text = "MaxSteps";
             // 
-            // MaxSteps
+            // MaxPosTxtBox
             // 
-            this.MaxSteps.Font = new Font("微软雅黑", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
-            this.MaxSteps.Location = new Point(340, 25);
-            this.MaxSteps.Name = "MaxSteps";
-            this.MaxSteps.Size = new Size(119, 27);
-            this.MaxSteps.TabIndex = 11;
-            this.MaxSteps.Text = "10000";
-            this.MaxSteps.KeyPress += new KeyPressEventHandler(this.MaxPosTxtBox_KeyPress);
-            this.MaxSteps.Leave += new EventHandler(this.MaxPosTxtBox_Leave);
+            this.MaxPosTxtBox.Font = new Font("微软雅黑", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
+            this.MaxPosTxtBox.Location = new Point(340, 25);
+            this.MaxPosTxtBox.Name = "MaxPosTxtBox";
+            this.MaxPosTxtBox.Size = new Size(119, 27);
+            this.MaxPosTxtBox.TabIndex = 11;
+            this.MaxPosTxtBox.Text = "10000";
+            this.MaxPosTxtBox.KeyPress += new KeyPressEventHandler(this.MaxPosTxtBox_KeyPress);
+            this.MaxPosTxtBox.Leave += new EventHandler(this.MaxPosTxtBox_Leave);
             // 
             // label7
             // 
@@ -872,33 +865,33 @@ namespace ASCOM.GeminiFocuserPro
             this.NeedHelpLink.TabIndex = 21;
             this.NeedHelpLink.TabStop = true;
             this.NeedHelpLink.Text = "Click For Help";
-            this.NeedHelpLink.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.NeedHelpLink.LinkClicked += new LinkLabelLinkClickedEventHandler(this.NeedHelpLink_LinkClicked);
             // 
-            // checkBox4
+            // CoilPwrChkBox
             // 
-            this.checkBox4.AutoSize = true;
-            this.checkBox4.Checked = Settings.Default.CoilPower;
-            this.checkBox4.DataBindings.Add(new Binding("Checked", Settings.Default, "CoilPower", true, DataSourceUpdateMode.OnPropertyChanged));
-            this.checkBox4.Location = new Point(129, 33);
-            this.checkBox4.Name = "checkBox4";
-            this.checkBox4.Size = new Size(85, 19);
-            this.checkBox4.TabIndex = 3;
-            this.checkBox4.Text = "Heating";
-            this.checkBox4.UseVisualStyleBackColor = true;
+            this.CoilPwrChkBox.AutoSize = true;
+            this.CoilPwrChkBox.Checked = Settings.Default.CoilPower;
+            this.CoilPwrChkBox.DataBindings.Add(new Binding("Checked", Settings.Default, "CoilPower", true, DataSourceUpdateMode.OnPropertyChanged));
+            this.CoilPwrChkBox.Location = new Point(129, 33);
+            this.CoilPwrChkBox.Name = "CoilPwrChkBox";
+            this.CoilPwrChkBox.Size = new Size(85, 19);
+            this.CoilPwrChkBox.TabIndex = 3;
+            this.CoilPwrChkBox.Text = "Heating";
+            this.CoilPwrChkBox.UseVisualStyleBackColor = true;
             // 
-            // groupBox1
+            // focusersettingslbl
             // 
-            this.groupBox1.Controls.Add(this.upDateMaxStepPositionOnConnectchkbox);
-            this.groupBox1.Controls.Add(this.label3);
-            this.groupBox1.Controls.Add(this.CurrentPostion);
-            this.groupBox1.Controls.Add(this.MaxSteps);
-            this.groupBox1.Controls.Add(this.label6);
-            this.groupBox1.Location = new Point(35, 109);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new Size(499, 100);
-            this.groupBox1.TabIndex = 26;
-            this.groupBox1.TabStop = false;
-            this.groupBox1.Text = "Scope";
+            this.focusersettingslbl.Controls.Add(this.upDateMaxStepPositionOnConnectchkbox);
+            this.focusersettingslbl.Controls.Add(this.initfocusposlbl);
+            this.focusersettingslbl.Controls.Add(this.CurrentPositionTxtBox);
+            this.focusersettingslbl.Controls.Add(this.MaxPosTxtBox);
+            this.focusersettingslbl.Controls.Add(this.maxstepslbl);
+            this.focusersettingslbl.Location = new Point(35, 109);
+            this.focusersettingslbl.Name = "focusersettingslbl";
+            this.focusersettingslbl.Size = new Size(499, 100);
+            this.focusersettingslbl.TabIndex = 26;
+            this.focusersettingslbl.TabStop = false;
+            this.focusersettingslbl.Text = "Scope";
             // 
             // upDateMaxStepPositionOnConnectchkbox
             // 
@@ -916,7 +909,7 @@ namespace ASCOM.GeminiFocuserPro
             // 
             this.MotorgroupBox.BackColor = Color.Transparent;
             this.MotorgroupBox.Controls.Add(this.updatemsonconnectchkbox);
-            this.MotorgroupBox.Controls.Add(this.checkBox4);
+            this.MotorgroupBox.Controls.Add(this.CoilPwrChkBox);
             this.MotorgroupBox.Controls.Add(this.MotoSlow);
             this.MotorgroupBox.Controls.Add(this.MotoMed);
             this.MotorgroupBox.Controls.Add(this.MotoFast);
@@ -994,12 +987,12 @@ namespace ASCOM.GeminiFocuserPro
             // 
             this.BacklashgroupBox.BackColor = Color.Transparent;
             this.BacklashgroupBox.Controls.Add(this.SendBLOnConnect);
-            this.BacklashgroupBox.Controls.Add(this.label10);
-            this.BacklashgroupBox.Controls.Add(this.label9);
+            this.BacklashgroupBox.Controls.Add(this.outStepslbl);
+            this.BacklashgroupBox.Controls.Add(this.inStepslbl);
             this.BacklashgroupBox.Controls.Add(this.outStepsTxtBox);
             this.BacklashgroupBox.Controls.Add(this.inStepsTxtBox);
-            this.BacklashgroupBox.Controls.Add(this.checkBox3);
-            this.BacklashgroupBox.Controls.Add(this.checkBox2);
+            this.BacklashgroupBox.Controls.Add(this.outChkBox);
+            this.BacklashgroupBox.Controls.Add(this.inChkBox);
             this.BacklashgroupBox.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
             this.BacklashgroupBox.Location = new Point(301, 226);
             this.BacklashgroupBox.Name = "BacklashgroupBox";
@@ -1008,30 +1001,30 @@ namespace ASCOM.GeminiFocuserPro
             this.BacklashgroupBox.TabStop = false;
             this.BacklashgroupBox.Text = "Backlash";
             // 
-            // checkBox2
+            // inChkBox
             // 
-            this.checkBox2.AutoSize = true;
-            this.checkBox2.Checked = Settings.Default.BacklashEnabledIn;
-            this.checkBox2.DataBindings.Add(new Binding("Checked", Settings.Default, "BacklashEnabledIn", true, DataSourceUpdateMode.OnPropertyChanged));
-            this.checkBox2.Location = new Point(22, 30);
-            this.checkBox2.Name = "checkBox2";
-            this.checkBox2.Size = new Size(45, 19);
-            this.checkBox2.TabIndex = 0;
-            this.checkBox2.Text = "IN";
-            this.checkBox2.UseVisualStyleBackColor = true;
+            this.inChkBox.AutoSize = true;
+            this.inChkBox.Checked = Settings.Default.BacklashEnabledIn;
+            this.inChkBox.DataBindings.Add(new Binding("Checked", Settings.Default, "BacklashEnabledIn", true, DataSourceUpdateMode.OnPropertyChanged));
+            this.inChkBox.Location = new Point(22, 30);
+            this.inChkBox.Name = "inChkBox";
+            this.inChkBox.Size = new Size(45, 19);
+            this.inChkBox.TabIndex = 0;
+            this.inChkBox.Text = "IN";
+            this.inChkBox.UseVisualStyleBackColor = true;
             // 
-            // checkBox3
+            // outChkBox
             // 
-            this.checkBox3.AutoSize = true;
-            this.checkBox3.Checked = Settings.Default.BacklashEnabledOut;
-            this.checkBox3.DataBindings.Add(new Binding("Checked", Settings.Default, "BacklashEnabledOut", true, DataSourceUpdateMode.OnPropertyChanged));
-            this.checkBox3.Location = new Point(22, 66);
-            this.checkBox3.Name = "checkBox3";
-            this.checkBox3.Size = new Size(53, 19);
-            this.checkBox3.TabIndex = 1;
-            this.checkBox3.Text = "OUT";
-            this.checkBox3.UseVisualStyleBackColor = true;
-            this.checkBox3.CheckedChanged += new EventHandler(this.checkBox3_CheckedChanged);
+            this.outChkBox.AutoSize = true;
+            this.outChkBox.Checked = Settings.Default.BacklashEnabledOut;
+            this.outChkBox.DataBindings.Add(new Binding("Checked", Settings.Default, "BacklashEnabledOut", true, DataSourceUpdateMode.OnPropertyChanged));
+            this.outChkBox.Location = new Point(22, 66);
+            this.outChkBox.Name = "outChkBox";
+            this.outChkBox.Size = new Size(53, 19);
+            this.outChkBox.TabIndex = 1;
+            this.outChkBox.Text = "OUT";
+            this.outChkBox.UseVisualStyleBackColor = true;
+            this.outChkBox.CheckedChanged += new EventHandler(this.outChkBox_CheckedChanged);
             // 
             // inStepsTxtBox
             // 
@@ -1051,23 +1044,23 @@ namespace ASCOM.GeminiFocuserPro
             this.outStepsTxtBox.KeyPress += new KeyPressEventHandler(this.outStepsTxtBox_KeyPress);
             this.outStepsTxtBox.Leave += new EventHandler(this.outStepsTxtBox_Leave);
             // 
-            // label9
+            // inStepslbl
             // 
-            this.label9.AutoSize = true;
-            this.label9.Location = new Point(143, 29);
-            this.label9.Name = "label9";
-            this.label9.Size = new Size(47, 15);
-            this.label9.TabIndex = 4;
-            this.label9.Text = "Steps";
+            this.inStepslbl.AutoSize = true;
+            this.inStepslbl.Location = new Point(143, 29);
+            this.inStepslbl.Name = "inStepslbl";
+            this.inStepslbl.Size = new Size(47, 15);
+            this.inStepslbl.TabIndex = 4;
+            this.inStepslbl.Text = "Steps";
             // 
-            // label10
+            // outStepslbl
             // 
-            this.label10.AutoSize = true;
-            this.label10.Location = new Point(143, 67);
-            this.label10.Name = "label10";
-            this.label10.Size = new Size(47, 15);
-            this.label10.TabIndex = 5;
-            this.label10.Text = "Steps";
+            this.outStepslbl.AutoSize = true;
+            this.outStepslbl.Location = new Point(143, 67);
+            this.outStepslbl.Name = "outStepslbl";
+            this.outStepslbl.Size = new Size(47, 15);
+            this.outStepslbl.TabIndex = 5;
+            this.outStepslbl.Text = "Steps";
             // 
             // SendBLOnConnect
             // 
@@ -1088,16 +1081,16 @@ namespace ASCOM.GeminiFocuserPro
             this.BackColor = SystemColors.Control;
             this.ClientSize = new Size(566, 451);
             this.Controls.Add(this.BacklashgroupBox);
-            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.focusersettingslbl);
             this.Controls.Add(this.MotorgroupBox);
             this.Controls.Add(this.NeedHelpLink);
             this.Controls.Add(this.label7);
             this.Controls.Add(this.label5);
             this.Controls.Add(this.label4);
             this.Controls.Add(this.comboBoxComPort);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.ComPortlbl);
             this.Controls.Add(this.picASCOM);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.titlelbl);
             this.Controls.Add(this.cmdCancel);
             this.Controls.Add(this.cmdOK);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -1111,8 +1104,8 @@ namespace ASCOM.GeminiFocuserPro
             this.Text = "Gemini Focuser ASCOM";
             this.Load += new EventHandler(this.SetupDialogForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.picASCOM)).EndInit();
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
+            this.focusersettingslbl.ResumeLayout(false);
+            this.focusersettingslbl.PerformLayout();
             this.MotorgroupBox.ResumeLayout(false);
             this.MotorgroupBox.PerformLayout();
             this.BacklashgroupBox.ResumeLayout(false);
