@@ -14,21 +14,19 @@ namespace VelviFen
     {
         private void restoreFromFileMenuItem_Click(object sender, System.EventArgs e)
         {
-            // sev prefixes the log lines written by the serial error handlers throughout this
+            // eventname prefixes the log lines written by the serial error handlers throughout this
             // method.
-            string sev;
-            sev = "restoreFromFile:";
+            string eventname;
+            eventname = "restoreFromFile:";
             // Both the open port and ConnectedState are required before any command is sent. Each
             // failure case has its own message in the else branches at the end.
             if (serialPort1.IsOpen)
             {
                 if (ConnectedState)
                 {
-                    string l;
-
-                    string m;
-                    l = ":27#";
-                    LogMessageToFile("restoreFromFile: Calling CommandString(" + l + ")");
+                    string command;
+                    command = ":27#";
+                    LogMessageToFile("restoreFromFile: Calling CommandString(" + command + ")");
                     try
                     {
                         // Every exchange on serialPort1 takes sermutex first. Each path out of the
@@ -49,7 +47,7 @@ namespace VelviFen
                         }
                         // No reply is read for this command. Whatever has already arrived by the
                         // next line is discarded.
-                        serialPort1.Write(l);
+                        serialPort1.Write(command);
                         // Data received during the write is dropped here. Responses to these set
                         // commands are never examined.
                         serialPort1.DiscardInBuffer();
@@ -64,10 +62,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         // The port is closed and the disconnect handler runs, and then the method
@@ -85,10 +83,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " IO Exception for command :" + l);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " IO Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -100,10 +98,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Exception for command :" + l);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -114,7 +112,7 @@ namespace VelviFen
                     // if it sends one, was discarded right after the write.
                     PauseForTime(0, 200);
                     LogMessageToFile("restoreFromFile: Check if focuser is moving");
-                    m = ":01#";
+                    command = ":01#";
                     try
                     {
                         // The same mutex, discard and micro handling as for the first command,
@@ -127,7 +125,7 @@ namespace VelviFen
                             serialPort1.DtrEnable = true;
                             serialPort1.RtsEnable = true;
                         }
-                        serialPort1.Write(m);
+                        serialPort1.Write(command);
                         // ReadTo blocks until a '#' arrives or the port's read timeout expires. A
                         // timeout raises the TimeoutException handled below, which disconnects and
                         // abandons the restore.
@@ -142,10 +140,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Timeout Exception for command :" + m);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -157,10 +155,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " IO Exception for command :" + m);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " IO Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -172,17 +170,17 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Exception for command :" + m);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
                         this.Invoke(new EventHandler(DisconnectBtn_Click));
                         return;
                     }
-                    string s;
+                    string response;
                     // ReadTo returns text only once a '#' arrives, so this test fails only when
                     // nothing came before the terminator.
                     if (RecString != "")
@@ -192,21 +190,21 @@ namespace VelviFen
                         // ReadTo consumed the '#' terminator and left it out of RecString, so the
                         // terminator is appended back and then both the first character and that
                         // '#' are cut off. For a reply read as "A12", RecString becomes "A12#" and
-                        // s becomes "12". A one-character reply leaves s empty, which
+                        // response becomes "12". A one-character reply leaves response empty, which
                         // Convert.ToInt32 rejects with a FormatException that the catch below
                         // handles.
-                        s = RecString.Substring(1, RecString.Length - 2);
+                        response = RecString.Substring(1, RecString.Length - 2);
                         try
                         {
                             // Any non-zero number counts as moving. On a FormatException, ismoving
                             // keeps whatever value it had before.
-                            ismoving = (Convert.ToInt32(s) != 0);
+                            ismoving = (Convert.ToInt32(response) != 0);
                         }
                         catch (System.FormatException)
                         {
                             StatusMsgBar.Text = "Conversion error for is moving";
                             StatusMsgBar.Update();
-                            LogMessageToFile("restoreFromFile: Error converting ismoving : " + s);
+                            LogMessageToFile("restoreFromFile: Error converting ismoving : " + response);
                         }
                     }
                     else
@@ -302,9 +300,7 @@ namespace VelviFen
                                     // it visible before the next line replaces it.
                                     StatusMsgBar.Text = line;
                                     StatusMsgBar.Update();
-                                    // 1, 000 passes the integer 0 as the second argument. The
-                                    // leading zeros carry no meaning.
-                                    PauseForTime(1, 000);
+                                    PauseForTime(1, 0);
 
                                 }
                                 else if (line == "--Windows Application Settings")
@@ -312,7 +308,7 @@ namespace VelviFen
                                     applicationsection = false;
                                     StatusMsgBar.Text = line;
                                     StatusMsgBar.Update();
-                                    PauseForTime(1, 000);
+                                    PauseForTime(1, 0);
 
 
                                 }
@@ -322,7 +318,7 @@ namespace VelviFen
                                     // compared with the connected controller.
                                     StatusMsgBar.Text = line;
                                     StatusMsgBar.Update();
-                                    PauseForTime(1, 000);
+                                    PauseForTime(1, 0);
 
                                 }
                                 else if (line.StartsWith("--Application Version:"))
@@ -331,7 +327,7 @@ namespace VelviFen
                                     // the following lines are parsed.
                                     StatusMsgBar.Text = line;
                                     StatusMsgBar.Update();
-                                    PauseForTime(1, 000);
+                                    PauseForTime(1, 0);
 
                                 }
                                 else
@@ -352,7 +348,7 @@ namespace VelviFen
                                     ofd.Dispose();
                                     StatusMsgBar.Text = "Wrong file format for myFocuserPro2 - Exiting restore now";
                                     StatusMsgBar.Update();
-                                    PauseForTime(1, 000);
+                                    PauseForTime(1, 0);
                                     return;
                                 }
 
@@ -403,7 +399,7 @@ namespace VelviFen
                                         // The value text goes into the command unchanged, with no
                                         // check that it is numeric. "Position=5000" sends
                                         // ":315000#".
-                                        l = ":31" + value + "#";
+                                        command = ":31" + value + "#";
                                         StatusMsgBar.Text = "Set focuser position to " + value;
                                         StatusMsgBar.Update();
 
@@ -417,7 +413,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -428,10 +424,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -443,10 +439,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -458,10 +454,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -480,7 +476,7 @@ namespace VelviFen
                                     {
                                         // "MaxSteps=20000" sends ":0720000#". Controller commands
                                         // go out in the order the lines appear in the file.
-                                        l = ":07" + value + "#";
+                                        command = ":07" + value + "#";
                                         StatusMsgBar.Text = "Set Maximum Position to " + value;
                                         StatusMsgBar.Update();
 
@@ -494,7 +490,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -505,10 +501,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -520,10 +516,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -535,10 +531,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -553,7 +549,7 @@ namespace VelviFen
                                     {
                                         // "StepMode=4" sends ":304#". The text after '=' is copied
                                         // in unchanged.
-                                        l = ":30" + value + "#";
+                                        command = ":30" + value + "#";
                                         StatusMsgBar.Text = "Set stepmode to " + value;
                                         StatusMsgBar.Update();
 
@@ -567,7 +563,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -578,10 +574,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -593,10 +589,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -608,10 +604,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -629,9 +625,9 @@ namespace VelviFen
                                         // selects the disable form, unlike Convert.ToBoolean in
                                         // the application section, which ignores case.
                                         if (value == "True")
-                                            l = ":141#";
+                                            command = ":141#";
                                         else
-                                            l = ":140#";
+                                            command = ":140#";
                                         StatusMsgBar.Text = "Set Reverse Direction to " + value;
                                         StatusMsgBar.Update();
 
@@ -645,7 +641,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -656,10 +652,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -671,10 +667,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -686,10 +682,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -705,9 +701,9 @@ namespace VelviFen
                                         // The same exact-"True" rule applies here: any other text
                                         // selects the second form.
                                         if (value == "True")
-                                            l = ":121#";
+                                            command = ":121#";
                                         else
-                                            l = ":120#";
+                                            command = ":120#";
                                         StatusMsgBar.Text = "Set Coil Power to " + value;
                                         StatusMsgBar.Update();
 
@@ -721,7 +717,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -732,10 +728,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -747,10 +743,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -762,10 +758,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -783,9 +779,9 @@ namespace VelviFen
                                         // two fixed strings alone sets the state: the save
                                         // handler writes C for Celsius and F for Fahrenheit.
                                         if (value == "C")
-                                            l = ":16#";
+                                            command = ":16#";
                                         else
-                                            l = ":17#";
+                                            command = ":17#";
                                         StatusMsgBar.Text = "Set Display Mode to " + value;
 
                                         try
@@ -798,7 +794,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -809,10 +805,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -824,10 +820,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -839,10 +835,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -860,7 +856,7 @@ namespace VelviFen
 
                                         // "LCDPageDisplayTime=5" sends ":355#". The value is
                                         // passed through without a range check.
-                                        l = ":35" + value + "#";
+                                        command = ":35" + value + "#";
                                         StatusMsgBar.Text = "Set LCD Page Display time to " + value;
                                         StatusMsgBar.Update();
 
@@ -874,7 +870,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -885,10 +881,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -900,10 +896,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -915,10 +911,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -934,12 +930,12 @@ namespace VelviFen
                                         if (value == "True")
                                         {
 
-                                            l = ":181#";
+                                            command = ":181#";
 
                                         }
 
                                         else
-                                            l = ":180#";
+                                            command = ":180#";
                                         StatusMsgBar.Text = "Set StepSize Enabled to " + value;
                                         StatusMsgBar.Update();
 
@@ -953,7 +949,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -964,10 +960,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -979,10 +975,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -994,10 +990,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1012,7 +1008,7 @@ namespace VelviFen
                                         // "StepSize" also appears as an application-section key
                                         // further down. The section flag decides whether the line
                                         // becomes this controller command or a stored setting.
-                                        l = ":19" + value + "#";
+                                        command = ":19" + value + "#";
                                         StatusMsgBar.Clear();
                                         StatusMsgBar.Text = "Set Step Size to " + value;
                                         StatusMsgBar.Update();
@@ -1027,7 +1023,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -1038,10 +1034,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1053,10 +1049,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1068,10 +1064,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1084,7 +1080,7 @@ namespace VelviFen
                                     else if (key == "TempResolution")
                                     {
                                         // "TempResolution=10" sends ":2010#".
-                                        l = ":20" + value + "#";
+                                        command = ":20" + value + "#";
                                         StatusMsgBar.Text = "Set Temperature Resolution to " + value;
                                         StatusMsgBar.Update();
 
@@ -1098,7 +1094,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -1109,10 +1105,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1124,10 +1120,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1139,10 +1135,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1156,9 +1152,9 @@ namespace VelviFen
                                     {
                                         // The exact-"True" rule applies here too.
                                         if (value == "True")
-                                            l = ":611#";
+                                            command = ":611#";
                                         else
-                                            l = ":610#";
+                                            command = ":610#";
                                         StatusMsgBar.Text = "Set UpdateLCD When Moving to " + value;
                                         StatusMsgBar.Update();
 
@@ -1172,7 +1168,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -1183,10 +1179,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1198,10 +1194,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1213,10 +1209,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1234,7 +1230,7 @@ namespace VelviFen
                                     else if (key == "TempCompEnabled")
                                     {
 
-                                        l = ":230#";
+                                        command = ":230#";
                                         StatusMsgBar.Text = "Set Temperature Compensation state to " + value;
                                         StatusMsgBar.Update();
 
@@ -1248,7 +1244,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -1259,10 +1255,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1274,10 +1270,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1289,10 +1285,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1307,7 +1303,7 @@ namespace VelviFen
                                     {
                                         // "TempCompValue=20" sends ":2220#". As with the other
                                         // value commands, the text is not checked before sending.
-                                        l = ":22" + value + "#";
+                                        command = ":22" + value + "#";
                                         StatusMsgBar.Text = "Set Temperature Compensation value to " + value;
                                         StatusMsgBar.Update();
 
@@ -1321,7 +1317,7 @@ namespace VelviFen
                                                 serialPort1.DtrEnable = true;
                                                 serialPort1.RtsEnable = true;
                                             }
-                                            serialPort1.Write(l);
+                                            serialPort1.Write(command);
                                             serialPort1.DiscardInBuffer();
                                             if (Settings.Default.ControllerIsAMicro)
                                                 serialPort1.RtsEnable = false;
@@ -1332,10 +1328,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1347,10 +1343,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " IO Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -1362,10 +1358,10 @@ namespace VelviFen
                                             sermutex.ReleaseMutex(); // Release mutex
                                             System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                                        "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                                            LogMessageToFile(sev + " Exception for command :" + l);
-                                            LogMessageToFile(sev + " Error message: " + ex);
-                                            LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                                            LogMessageToFile(sev + " Comport will be disconnected");
+                                            LogMessageToFile(eventname + " Exception for command :" + command);
+                                            LogMessageToFile(eventname + " Error message: " + ex);
+                                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                            LogMessageToFile(eventname + " Comport will be disconnected");
                                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                             StatusMsgBar.Update();
                                             serialPort1.Close();
@@ -2000,7 +1996,7 @@ namespace VelviFen
 
                     // The save command is sent before the reset command, so the restored
                     // controller values are already in EEPROM when the controller restarts.
-                    l = ":48#";
+                    command = ":48#";
                     StatusMsgBar.Text = "Save settings in EEPROM";
                     StatusMsgBar.Update();
 
@@ -2014,7 +2010,7 @@ namespace VelviFen
                             serialPort1.DtrEnable = true;
                             serialPort1.RtsEnable = true;
                         }
-                        serialPort1.Write(l);
+                        serialPort1.Write(command);
                         serialPort1.DiscardInBuffer();
                         if (Settings.Default.ControllerIsAMicro)
                             serialPort1.RtsEnable = false;
@@ -2025,10 +2021,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Timeout Exception for command :" + l);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -2040,10 +2036,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " IO Exception for command :" + l);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " IO Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -2055,10 +2051,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Exception for command :" + l);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -2073,9 +2069,8 @@ namespace VelviFen
                     StatusMsgBar.Text = "Values written to EEPROM";
                     StatusMsgBar.Update();
 
-                    // A longer wait between the save and the reset. 2, 000 passes the integer 0 as
-                    // the second argument, because the leading zeros have no effect in C#.
-                    PauseForTime(2, 000);
+                    // A longer wait between the save and the reset.
+                    PauseForTime(2, 0);
 
 
                     StatusMsgBar.Text = "Reset controller";
@@ -2083,7 +2078,7 @@ namespace VelviFen
                     LogMessageToFile("restoreFromFile: Reset arduino controller");
                     // The reset is the last command sent. After it, the port is only closed, and
                     // the controller is not queried again.
-                    m = ":40#";
+                    command = ":40#";
 
                     try
                     {
@@ -2095,7 +2090,7 @@ namespace VelviFen
                             serialPort1.DtrEnable = true;
                             serialPort1.RtsEnable = true;
                         }
-                        serialPort1.Write(m);
+                        serialPort1.Write(command);
                         serialPort1.DiscardInBuffer();
                         if (Settings.Default.ControllerIsAMicro)
                             serialPort1.RtsEnable = false;
@@ -2106,10 +2101,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Timeout Exception for command :" + m);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -2121,10 +2116,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " IO Exception for command :" + m);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " IO Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -2136,10 +2131,10 @@ namespace VelviFen
                         sermutex.ReleaseMutex(); // Release mutex
                         System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.",
                                    "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(sev + " Exception for command :" + m);
-                        LogMessageToFile(sev + " Error message: " + ex);
-                        LogMessageToFile(sev + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(sev + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Exception for command :" + command);
+                        LogMessageToFile(eventname + " Error message: " + ex);
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -2148,7 +2143,7 @@ namespace VelviFen
                     }
                     // A wait after the reset before the final prompt. As with the save, no reply
                     // is read.
-                    PauseForTime(1, 000);
+                    PauseForTime(1, 0);
                     LogMessageToFile("restoreFromFile: Step 3: Closing Application");
                     System.Windows.Forms.MessageBox.Show("Click OK to finish the last required steps.",
                                           "myFocuser2Pro", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

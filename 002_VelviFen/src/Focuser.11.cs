@@ -21,8 +21,8 @@ namespace VelviFen
         {
 
             String command = "";
-            String driverInfo = "jogBar: ";
-            LogMessageToFile(driverInfo + " =START=========================================================");
+            String eventname = "jogBar: ";
+            LogMessageToFile(eventname + " =START=========================================================");
 
             if (serialPort1.IsOpen)
             {
@@ -112,10 +112,10 @@ namespace VelviFen
                                 // this handler returns early.
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Timeout Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                 StatusMsgBar.Update();
                                 // The port is closed before the disconnect handler runs, and the
@@ -130,10 +130,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " IO Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -144,10 +144,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -192,10 +192,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Timeout Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -208,10 +208,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " IO Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -222,10 +222,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -272,10 +272,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Timeout Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -288,10 +288,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " IO Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -302,10 +302,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -345,10 +345,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Timeout Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -360,10 +360,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " IO Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -374,10 +374,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -423,10 +423,10 @@ namespace VelviFen
                                 // the panel disconnects.
                                 sermutex.ReleaseMutex();
                                  MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Timeout Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -437,10 +437,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " IO Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -451,10 +451,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                LogMessageToFile(driverInfo + " Exception for command :" + command);
-                                LogMessageToFile(driverInfo + " Error message: " + x);
-                                LogMessageToFile(driverInfo + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(driverInfo + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + command);
+                                LogMessageToFile(eventname + " Error message: " + x);
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -530,7 +530,7 @@ namespace VelviFen
 
             // Logged only on paths that reach the end. The error paths above return early without
             // this line.
-            LogMessageToFile(driverInfo + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
         }
 
     }

@@ -355,18 +355,18 @@ namespace VelviFen
                     {
                         RecString += "#";
                         LogMessageToFile("getControllerFirmwareRev: response = " + RecString);
-                        string controllersn = RecString.Substring(1, RecString.Length - 2);
+                        string controllerrev = RecString.Substring(1, RecString.Length - 2);
 
                         LogMessageToFile("getControllerFirwareRev: ReceiveString raw response for getfirmware was: " + RecString);
-                        LogMessageToFile("Controller version: " + controllersn);
+                        LogMessageToFile("Controller version: " + controllerrev);
 
                         StatusMsgBar.Clear();
                         StatusMsgBar.Update();
 
-                        ControllerFirmwareRev = controllersn;
+                        ControllerFirmwareRev = controllerrev;
 
 
-                        StatusMsgBar.Text = "Controller version: " + controllersn;
+                        StatusMsgBar.Text = "Controller version: " + controllerrev;
                         StatusMsgBar.Update();  //force immediate TextBox update
                         // This conversion only checks that the revision is numeric and logs it.
                         // The stored revision stays a string even when the check fails.
@@ -377,7 +377,7 @@ namespace VelviFen
                         catch (FormatException ex)
                         {
                             LogMessageToFile("getControllerFirmwareRev: FORMAT EXCEPTION TRYING TO CONVERT REV NUMBER: " + ControllerFirmwareRev + "\n" + ex.ToString());
-                            StatusMsgBar.Text = controllersn + " ERROR: Format Exception Error trying to get Controller Rev Number.";
+                            StatusMsgBar.Text = controllerrev + " ERROR: Format Exception Error trying to get Controller Rev Number.";
                             StatusMsgBar.Update();  //force immediate TextBox update
 
                         }
@@ -513,13 +513,13 @@ namespace VelviFen
                     {    //response back is like '0#'
                         RecString += "#";
                         LogMessageToFile("getStatusOfDisplay: response = " + RecString);
-                        string GetDisplayStatus = RecString.Substring(1, RecString.Length - 2); //strip first character and last '#'
+                        string displaystatus = RecString.Substring(1, RecString.Length - 2); //strip first character and last '#'
                         LogMessageToFile("getStatusOfDisplay: raw response for get GetDisplayStatus was: " + RecString);
                         try
                         {
                             // The value is only tested against zero, so any nonzero value,
                             // negative numbers included, is shown as ON.
-                            System.Int32 enabled = Convert.ToInt32(GetDisplayStatus); //could be 0
+                            int enabled = Convert.ToInt32(displaystatus); //could be 0
 
                             StatusMsgBar.Text = "Status of Controller Display = ";
                             if (enabled == 0)

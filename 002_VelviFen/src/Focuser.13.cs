@@ -21,8 +21,8 @@ namespace VelviFen
         /// </summary>
         private void outEnabledMenuItem_Click(object sender, EventArgs e)
         {
-            string TA = "outEnabled: ";
-            LogMessageToFile(TA + " =START=========================================================");
+            string eventname = "outEnabled: ";
+            LogMessageToFile(eventname + " =START=========================================================");
             // Both checks must pass before anything is written. The port being open is not enough
             // unless ConnectedState is also true.
             if (serialPort1.IsOpen)
@@ -78,11 +78,11 @@ namespace VelviFen
                         // other code waiting on the port would stay blocked.
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Timeout Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         // The port is closed before the disconnect handler runs, so the handler
@@ -102,11 +102,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " IO Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " IO Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -119,11 +119,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -158,7 +158,7 @@ namespace VelviFen
             // The save runs on the not-connected and closed-port paths too, but not after a serial
             // error, because each catch returns first.
             Properties.Settings.Default.Save();
-            LogMessageToFile(TA + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
         }
 
         /// <summary>
@@ -167,8 +167,8 @@ namespace VelviFen
         /// </summary>
         private void outDisabledMenuItem_Click(object sender, EventArgs e)
         {
-            string TA = "outDisabled: ";
-            LogMessageToFile(TA + " =START=========================================================");
+            string eventname = "outDisabled: ";
+            LogMessageToFile(eventname + " =START=========================================================");
             if (serialPort1.IsOpen)
             {
                 LogMessageToFile("outDisabled: Serial Port is Open");
@@ -208,11 +208,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Timeout Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -225,11 +225,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " IO Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " IO Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -242,11 +242,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -277,7 +277,7 @@ namespace VelviFen
             }
             
             Properties.Settings.Default.Save();
-            LogMessageToFile(TA + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
         }
 
         /// <summary>
@@ -286,8 +286,8 @@ namespace VelviFen
         /// </summary>
         private void getStatusINMenuItem_Click(object sender, EventArgs e)
         {
-            string TA = "getStatusBacklashIN:";
-            LogMessageToFile(TA + " =START=========================================================");
+            string eventname = "getStatusBacklashIN:";
+            LogMessageToFile(eventname + " =START=========================================================");
             if (serialPort1.IsOpen)
             {
                 LogMessageToFile("getStatusBacklashIN: Serial Port is Open");
@@ -330,11 +330,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Timeout Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -347,11 +347,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " IO Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " IO Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -364,11 +364,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -386,7 +386,7 @@ namespace VelviFen
                         LogMessageToFile("getStatusBacklashIN: response = " + RecString);
 
                         string ResponseString;
-                        // ReadTo consumed the terminating '#', and line 338 put it back, so this
+                        // ReadTo consumed the terminating '#', and it was put back above, so this
                         // drops the first character and the trailing '#' and keeps what lies
                         // between. For a reply read as "X1" the string becomes "X1#" and
                         // Substring(1, 1) yields "1". A one-character reply such as "1" becomes
@@ -428,7 +428,7 @@ namespace VelviFen
             }
             
             Properties.Settings.Default.Save();
-            LogMessageToFile(TA + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
 
         }
         #endregion
@@ -440,8 +440,8 @@ namespace VelviFen
         /// </summary>
         private void getStatusOutMenuItem_Click(object sender, EventArgs e)
         {
-            string TA = "getStatusBacklashOUT:";
-            LogMessageToFile(TA + " =START=========================================================");
+            string eventname = "getStatusBacklashOUT:";
+            LogMessageToFile(eventname + " =START=========================================================");
             if (serialPort1.IsOpen)
             {
                 LogMessageToFile("getStatusBacklashOUT: Serial Port is Open");
@@ -484,11 +484,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Timeout Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -501,11 +501,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " IO Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " IO Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -518,11 +518,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -540,7 +540,7 @@ namespace VelviFen
                         LogMessageToFile("getStatusBacklashOUT: response = " + RecString);
 
                         string ResponseString;
-                        // ReadTo consumed the terminating '#', and line 472 put it back, so this
+                        // ReadTo consumed the terminating '#', and it was put back above, so this
                         // drops the first character and the trailing '#' and keeps what lies
                         // between. For a reply read as "X0" the string becomes "X0#" and
                         // Substring(1, 1) yields "0". A one-character reply yields an empty
@@ -583,7 +583,7 @@ namespace VelviFen
             
             Properties.Settings.Default.Save();
 
-            LogMessageToFile(TA + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
             
         }
         #endregion
@@ -595,8 +595,8 @@ namespace VelviFen
         /// </summary>
         private void setStepsINMenuItem_Click(object sender, EventArgs e)
         {
-            string TA = "setStepsIN: ";
-            LogMessageToFile(TA + " =START=========================================================");
+            string eventname = "setStepsIN: ";
+            LogMessageToFile(eventname + " =START=========================================================");
             if (serialPort1.IsOpen)
             {
                 LogMessageToFile("setStepsIN: Serial Port is Open");
@@ -642,11 +642,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Timeout Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -659,11 +659,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " IO Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " IO Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -676,11 +676,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -710,7 +710,7 @@ namespace VelviFen
             }
             
             Properties.Settings.Default.Save();
-            LogMessageToFile(TA + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
         }
 
         /// <summary>
@@ -719,8 +719,8 @@ namespace VelviFen
         /// </summary>
         private void setStepsOUTMenuItem_Click(object sender, EventArgs e)
         {
-            string TA = "setStepsOUT: ";
-            LogMessageToFile(TA + " =START=========================================================");
+            string eventname = "setStepsOUT: ";
+            LogMessageToFile(eventname + " =START=========================================================");
             if (serialPort1.IsOpen)
             {
                 LogMessageToFile("setStepsOUT: Serial Port is Open");
@@ -766,11 +766,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Timeout Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Timeout Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond\nDisconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -783,11 +783,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " IO Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " IO Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -800,11 +800,11 @@ namespace VelviFen
                     {
                         sermutex.ReleaseMutex();
                         MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                        LogMessageToFile(TA + " Exception for command :" + Command);
-                        LogMessageToFile(TA + " Error message: " + except);
+                        LogMessageToFile(eventname + " Exception for command :" + Command);
+                        LogMessageToFile(eventname + " Error message: " + except);
 
-                        LogMessageToFile(TA + " Closing and disconnecting ComPort:" + ComPortName);
-                        LogMessageToFile(TA + " Comport will be disconnected");
+                        LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                        LogMessageToFile(eventname + " Comport will be disconnected");
                         StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                         StatusMsgBar.Update();
                         serialPort1.Close();
@@ -835,7 +835,7 @@ namespace VelviFen
             
             Properties.Settings.Default.Save();
 
-            LogMessageToFile(TA + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
 
         }
         #endregion

@@ -9,9 +9,6 @@ namespace VelviFen
 	public partial class Focuser : Form
 	{
 
-		#region Public code
-
-			// Define code for item that when clicked calls handler
 		private void gotoPreset5MenuItem_Click(object sender, EventArgs e)
 		{
 			string strFunction = "gotoPreset5";
@@ -38,7 +35,7 @@ namespace VelviFen
 						// 1st time Check if focuser is moving
 						StatusMsgBar.Text = "Get is moving status";
 						StatusMsgBar.Update ();
-						String str = ":01#";
+						String strCommand = ":01#";
 						try {
 							// Every exchange holds sermutex from the discard to the read, so other
 							// code that takes the same mutex cannot mix its bytes into this
@@ -53,7 +50,7 @@ namespace VelviFen
 								serialPort1.DtrEnable = true;
 								serialPort1.RtsEnable = true;
 							}
-							serialPort1.Write (str);
+							serialPort1.Write (strCommand);
 							// ReadTo blocks until '#' arrives or the port's read timeout expires.
 							// The '#' itself is not included in RecString.
 							RecString = serialPort1.ReadTo ("#");
@@ -68,7 +65,7 @@ namespace VelviFen
 							// until the user closes it.
 							sermutex.ReleaseMutex ();
 							MessageBox.Show ("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-							LogMessageToFile (strFunction + " Timeout Exception for command :" + str);
+							LogMessageToFile (strFunction + " Timeout Exception for command :" + strCommand);
 							LogMessageToFile (strFunction + " Error message: " + ex);
 							LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 							LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -81,7 +78,7 @@ namespace VelviFen
 						} catch (IOException ex) {	// Serial port IO exception occured. Display message then close and reopen port
 							sermutex.ReleaseMutex ();
 							MessageBox.Show ("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-							LogMessageToFile (strFunction + " IO Exception for command :" + str);
+							LogMessageToFile (strFunction + " IO Exception for command :" + strCommand);
 							LogMessageToFile (strFunction + " Error message: " + ex);
 							LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 							LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -94,7 +91,7 @@ namespace VelviFen
 						} catch (Exception ex) {					// Serial port exception occured. Display message then close and reopen port
 							sermutex.ReleaseMutex ();
 							MessageBox.Show ("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-							LogMessageToFile (strFunction + " Exception for command :" + str);
+							LogMessageToFile (strFunction + " Exception for command :" + strCommand);
 							LogMessageToFile (strFunction + " Error message: " + ex);
 							LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 							LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -110,7 +107,7 @@ namespace VelviFen
 							LogMessageToFile (strFunction + ": response = " + RecString);
 
 							// because result has a trailing "#" need to extract the numbers from prev result
-							String str3 = RecString.Substring (1, RecString.Length - 2);
+							String strResponse = RecString.Substring (1, RecString.Length - 2);
 
 							// The reply loses its first character and the '#' that was added back.
 							// For example, ReadTo returns "M1", which becomes "M1#", and
@@ -118,7 +115,7 @@ namespace VelviFen
 							// string, which fails conversion and lands in the FormatException
 							// branch.
 							try {
-								Int32 intismoving = (Convert.ToInt32 (str3));
+								Int32 intismoving = (Convert.ToInt32 (strResponse));
 								// Any non-zero value counts as moving. On a conversion error or an
 								// empty reply, ismoving keeps whatever value it already had, so an
 								// earlier true can block the move.
@@ -129,7 +126,7 @@ namespace VelviFen
 							} catch (FormatException) {
 								StatusMsgBar.Text = "Conversion error for is moving";
 								StatusMsgBar.Update ();
-								LogMessageToFile (strFunction + ": Error converting ismoving : " + str3);
+								LogMessageToFile (strFunction + ": Error converting ismoving : " + strResponse);
 							}
 						} else {
 							StatusMsgBar.Text = "Is moving - No response from controller";
@@ -166,7 +163,7 @@ namespace VelviFen
 							LogMessageToFile(strFunction + ": Send target position: " + targetposition);
 							// The move command is ":05" followed by the decimal target and '#'.
 							// For example, a target of 1500 gives ":051500#".
-							String str2 = ":05" + targetposition.ToString() + "#";
+							String strSendCommand = ":05" + targetposition.ToString() + "#";
 							try {
 								sermutex.WaitOne ();
 								serialPort1.DiscardInBuffer ();
@@ -177,7 +174,7 @@ namespace VelviFen
 								// No reply is read for the move command. The buffer is cleared
 								// right after the write, so any reply from the controller is
 								// dropped.
-								serialPort1.Write (str2);
+								serialPort1.Write (strSendCommand);
 								serialPort1.DiscardInBuffer ();
 								if (Properties.Settings.Default.ControllerIsAMicro)
 									serialPort1.RtsEnable = false;
@@ -185,7 +182,7 @@ namespace VelviFen
 							} catch (TimeoutException ex) {	// Serial port timeout occured. Display message then close and reopen port
 								sermutex.ReleaseMutex ();
 								MessageBox.Show ("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-								LogMessageToFile (strFunction + " Timeout Exception for command :" + str2);
+								LogMessageToFile (strFunction + " Timeout Exception for command :" + strSendCommand);
 								LogMessageToFile (strFunction + " Error message: " + ex);
 								LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 								LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -198,7 +195,7 @@ namespace VelviFen
 							} catch (IOException ex) {	// Serial port IO exception occured. Display message then close and reopen port
 								sermutex.ReleaseMutex ();
 								MessageBox.Show ("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-								LogMessageToFile (strFunction + " IO Exception for command :" + str2);
+								LogMessageToFile (strFunction + " IO Exception for command :" + strSendCommand);
 								LogMessageToFile (strFunction + " Error message: " + ex);
 								LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 								LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -211,7 +208,7 @@ namespace VelviFen
 							} catch (Exception ex) {				// Serial port exception occured. Display message then close and reopen port
 								sermutex.ReleaseMutex ();
 								MessageBox.Show ("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-								LogMessageToFile (strFunction + " Exception for command :" + str2);
+								LogMessageToFile (strFunction + " Exception for command :" + strSendCommand);
 								LogMessageToFile (strFunction + " Error message: " + ex);
 								LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 								LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -235,14 +232,14 @@ namespace VelviFen
 								// This first poll after the move decides whether the wait loop
 								// runs at all. If it reports 0, or the focuser finished within 250
 								// ms, the loop is skipped.
-								str2 = ":01#";		// :01# is moving
+								strSendCommand = ":01#";		// :01# is moving
 								sermutex.WaitOne ();
 								serialPort1.DiscardInBuffer ();
 								if (Properties.Settings.Default.ControllerIsAMicro) {
 									serialPort1.DtrEnable = true;
 									serialPort1.RtsEnable = true;
 								}
-								serialPort1.Write (str2);	// get is moving status
+								serialPort1.Write (strSendCommand);	// get is moving status
 								RecString = serialPort1.ReadTo ("#");
 								serialPort1.DiscardInBuffer ();
 								if (Properties.Settings.Default.ControllerIsAMicro)
@@ -251,7 +248,7 @@ namespace VelviFen
 							} catch (TimeoutException ex) {		// Serial port timeout occured. Display message then close and reopen port
 								sermutex.ReleaseMutex ();
 								MessageBox.Show ("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-								LogMessageToFile (strFunction + " Timeout Exception for command :" + str2);
+								LogMessageToFile (strFunction + " Timeout Exception for command :" + strSendCommand);
 								LogMessageToFile (strFunction + " Error message: " + ex);
 								LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 								LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -264,7 +261,7 @@ namespace VelviFen
 							} catch (IOException ex) {	// Serial port IO exception occured. Display message then close and reopen port
 								sermutex.ReleaseMutex ();
 								MessageBox.Show ("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-								LogMessageToFile (strFunction + " IO Exception for command :" + str2);
+								LogMessageToFile (strFunction + " IO Exception for command :" + strSendCommand);
 								LogMessageToFile (strFunction + " Error message: " + ex);
 								LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 								LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -277,7 +274,7 @@ namespace VelviFen
 							} catch (Exception ex) {				// Serial port exception occured. Display message then close and reopen port
 								sermutex.ReleaseMutex ();
 								MessageBox.Show ("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-								LogMessageToFile (strFunction + " Exception for command :" + str2);
+								LogMessageToFile (strFunction + " Exception for command :" + strSendCommand);
 								LogMessageToFile (strFunction + " Error message: " + ex);
 								LogMessageToFile (strFunction + " Closing and disconnecting ComPort:" + ComPortName);
 								LogMessageToFile (strFunction + " Comport will be disconnected");
@@ -294,10 +291,10 @@ namespace VelviFen
 								LogMessageToFile (strFunction + ": response = " + RecString);
 
 								// because result has a trailing "#" need to extract the numbers from prev result
-								String str3 = RecString.Substring (1, RecString.Length - 2);
+								String strResponse = RecString.Substring (1, RecString.Length - 2);
 
 								try {
-									Int32 intismoving = Convert.ToInt32 (str3);
+									Int32 intismoving = Convert.ToInt32 (strResponse);
 
 									if (intismoving != 0)
 										ismoving = true;
@@ -306,7 +303,7 @@ namespace VelviFen
 								} catch (FormatException) { 
 									StatusMsgBar.Text = "Conversion error for is moving";
 									StatusMsgBar.Update ();
-									LogMessageToFile (strFunction + ": Error converting ismoving : " + str3);
+									LogMessageToFile (strFunction + ": Error converting ismoving : " + strResponse);
 								}
 							} else {
 								// Stop can cause no response
@@ -392,10 +389,10 @@ namespace VelviFen
 									LogMessageToFile (strFunction + ": response = " + RecString);
 
 									// because result has a trailing "#" need to extract the numbers from prev result
-									String str3 = RecString.Substring (1, RecString.Length - 2);
+									String strResponse = RecString.Substring (1, RecString.Length - 2);
 
 									try {
-										Int32 intismoving = (Convert.ToInt32 (str3));
+										Int32 intismoving = (Convert.ToInt32 (strResponse));
 										if (intismoving != 0)
 											ismoving = true;
 										else
@@ -403,7 +400,7 @@ namespace VelviFen
 									} catch (FormatException) {
 										StatusMsgBar.Text = "Conversion error for is moving";
 										StatusMsgBar.Update ();
-										LogMessageToFile (strFunction + ": Error converting ismoving : " + str3);
+										LogMessageToFile (strFunction + ": Error converting ismoving : " + strResponse);
 									}
 								} else {
 									// Stop can cause no response
@@ -480,13 +477,13 @@ namespace VelviFen
 								LogMessageToFile (strFunction + ": response = " + RecString);
 
 								// because result has a trailing "#" need to extract the numbers from prev result
-								String str3 = RecString.Substring (1, RecString.Length - 2);
+								String strResponse = RecString.Substring (1, RecString.Length - 2);
 								try {
 									// The position is parsed as Int64, matching targetposition.
 									// The text box is updated only on a successful parse.
 									// Otherwise it keeps its old value and the status bar shows
 									// the conversion error.
-									focuserpos = (Convert.ToInt64 (str3));
+									focuserpos = (Convert.ToInt64 (strResponse));
 
 									PositionTxtBx.Text = focuserpos.ToString ();
 									PositionTxtBx.Update ();
@@ -497,7 +494,7 @@ namespace VelviFen
 								} catch (FormatException) { 
 									StatusMsgBar.Text = "Conversion error for Get Position";
 									StatusMsgBar.Update ();
-									LogMessageToFile (strFunction + ": Error converting focuser position : " + str3);
+									LogMessageToFile (strFunction + ": Error converting focuser position : " + strResponse);
 								}
 							} else {
 								// Stop can cause no response
@@ -542,7 +539,6 @@ namespace VelviFen
 
 			LogMessageToFile(strFunction + " =END===========================================================");
 		}
-			#endregion
 
 	}
 }

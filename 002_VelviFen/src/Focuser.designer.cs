@@ -88,10 +88,10 @@ namespace VelviFen {
                         LogMessageToFile("savesettings: response = " + RecString);
 
                         //remove start and stop characters from return string
-                        string isString = RecString.Substring(1, (RecString.Length - 2));
+                        string response = RecString.Substring(1, (RecString.Length - 2));
 
                         try {
-                            ismoving = (Convert.ToInt32(isString) != 0);
+                            ismoving = (Convert.ToInt32(response) != 0);
 
                             if (ismoving == false) {
 
@@ -191,9 +191,9 @@ namespace VelviFen {
                                                 LogMessageToFile("savesettings: response = " + RecString);
 
                                                 //remove start and stop characters from return string
-                                                isString = RecString.Substring(1, (RecString.Length - 2));
+                                                response = RecString.Substring(1, (RecString.Length - 2));
 
-                                                focuserpos = Convert.ToInt32(isString);
+                                                focuserpos = Convert.ToInt32(response);
                                                 PositionTxtBx.Text = focuserpos.ToString();
                                                 PositionTxtBx.Update();
                                             } else {
@@ -284,9 +284,9 @@ namespace VelviFen {
                                                 LogMessageToFile("savesettings: response = " + RecString);
 
                                                 //remove start and stop characters from return string
-                                                isString = RecString.Substring(1, (RecString.Length - 2));
+                                                response = RecString.Substring(1, (RecString.Length - 2));
 
-                                                maxSteps = Convert.ToInt64(isString);
+                                                maxSteps = Convert.ToInt64(response);
                                                 MaxPosTxBox.Text = maxSteps.ToString();
                                                 MaxPosTxBox.Update();
                                                 StatusMsgBar.Text = "maxsteps = " + maxSteps.ToString();
@@ -385,9 +385,9 @@ namespace VelviFen {
                                                 LogMessageToFile("savesettings: response = " + RecString);
 
                                                 //remove start and stop characters from return string
-                                                isString = RecString.Substring(1, (RecString.Length - 2));
+                                                response = RecString.Substring(1, (RecString.Length - 2));
 
-                                                tsmode = Convert.ToInt32(isString);
+                                                tsmode = Convert.ToInt32(response);
                                                 stepmode = tsmode;
                                                 LogMessageToFile("savesettings: stepmode = " + tsmode.ToString());
 
@@ -522,10 +522,10 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
-                                                Int16 val = Convert.ToInt16(isString);
+                                                Int16 val = Convert.ToInt16(response);
                                                 this.ReverseDirectionChkBox.CheckedChanged -= new System.EventHandler(this.ReverseDirectionChkBox_CheckedChanged);
                                                 ReverseDirectionChkBox.Enabled = false;
                                                 string valueString;
@@ -626,10 +626,10 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
-                                                Int16 val = Convert.ToInt16(isString);
+                                                Int16 val = Convert.ToInt16(response);
                                                 this.CoilPwrChkBox.CheckedChanged -= new System.EventHandler(this.CoilPwrChkBox_CheckedChanged);
                                                 CoilPwrChkBox.Enabled = false;
                                                 string valueString;
@@ -738,10 +738,10 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
-                                                updatedisplayintervalNotMoving = Convert.ToInt64(isString);
+                                                updatedisplayintervalNotMoving = Convert.ToInt64(response);
                                                 StatusMsgBar.Text = "Get updatedisplayintervalNotMoving = " + updatedisplayintervalNotMoving.ToString();
                                                 StatusMsgBar.Update();
 
@@ -846,11 +846,11 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
                                                 bool blocalstepsizeenabled;
-                                                if (isString == "1") {
+                                                if (response == "1") {
                                                     blocalstepsizeenabled = true;
                                                     Properties.Settings.Default.EnableStepSize = true;
                                                 } else {
@@ -945,9 +945,9 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
-                                            Properties.Settings.Default.StepSize = isString;
+                                            Properties.Settings.Default.StepSize = response;
                                         } else {
                                             StatusMsgBar.Text = "Get StepSize - No response from controller";
                                             StatusMsgBar.Update();
@@ -1027,10 +1027,10 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
-                                                int templocalchbox = Convert.ToInt32(isString);
+                                                int templocalchbox = Convert.ToInt32(response);
                                                 StatusMsgBar.Text = "Temperature probe resolution = " + templocalchbox.ToString();
                                                 StatusMsgBar.Update();
                                                 switch (templocalchbox) {
@@ -1167,10 +1167,10 @@ namespace VelviFen {
                                             LogMessageToFile("savesettings: response = " + RecString);
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
-                                                int templocalchbox = Convert.ToInt32(isString);
+                                                int templocalchbox = Convert.ToInt32(response);
                                                 StatusMsgBar.Text = "Status of update position on LCD when moving = ";
                                                 if (templocalchbox == 0) {
                                                     StatusMsgBar.Text += "disabled";
@@ -1283,11 +1283,11 @@ namespace VelviFen {
 
 
                                             //remove start and stop characters from return string
-                                            isString = RecString.Substring(1, (RecString.Length - 2));
+                                            response = RecString.Substring(1, (RecString.Length - 2));
 
                                             try {
                                                 VelviFen.Properties.Settings.Default.TempCStepsPerDegree =
-                                                    Convert.ToInt32(isString).ToString();
+                                                    Convert.ToInt32(response).ToString();
                                                 VelviFen.Properties.Settings.Default.Save();
 
                                             } catch (FormatException ex) {
@@ -1412,7 +1412,7 @@ namespace VelviFen {
                         } catch (FormatException) {
                             StatusMsgBar.Text = "Conversion error for is moving";
                             StatusMsgBar.Update();
-                            LogMessageToFile("savesettings: Error converting ismoving : " + isString);
+                            LogMessageToFile("savesettings: Error converting ismoving : " + response);
                         }
                     } else {
                         LogMessageToFile("savesettings: SaveToFile ignored. Focuser moving.");
