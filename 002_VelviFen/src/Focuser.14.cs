@@ -34,7 +34,7 @@ namespace VelviFen {
         public static bool positionLoggingEnabled = false;
 
         /// <summary>
-        /// Just some stuff.
+        /// The file dialog that the restore handler opens.
         /// </summary>
         public static OpenFileDialog ofd = new OpenFileDialog();
         /// <summary>

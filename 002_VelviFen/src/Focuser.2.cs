@@ -117,7 +117,7 @@ namespace VelviFen
                     // The halt command doesn't seem to interrupt a focuser in the middle of a move, so there is a loop
                     // here to wait for the focuser to stop.
 
-                    PauseForTime(0, 0100); //PauseTime
+                    PauseForTime(0, 100); //PauseTime
 
                     LogMessageToFile("halt: Check if focuser is moving");
                     command = ":01#";
@@ -194,7 +194,7 @@ namespace VelviFen
                     {
                         RecString += "#";
                         LogMessageToFile("halt: response = " + RecString);
-                        // ReadTo strips the '#' terminator, and line 166 puts it back so the log
+                        // ReadTo strips the '#' terminator, and the line above puts it back so the log
                         // shows the full reply. This line then drops the first character and the
                         // '#'. Example: ReadTo returns "X5", RecString becomes "X5#" (length 3),
                         // and Substring(1, 1) gives "5". A one-character reply such as "5" becomes

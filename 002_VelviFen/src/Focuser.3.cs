@@ -15,15 +15,6 @@ namespace VelviFen
 {
    public partial class Focuser : Form
    {
-      #region Fields: Public
-
-
-
-
-
-
-      #endregion
-
       #region Methods
 
 
@@ -39,7 +30,7 @@ namespace VelviFen
          // Get Screen Size to check window size is ok
          Rectangle resolution=Screen.PrimaryScreen.Bounds;
          ToolTip myToolTip=new ToolTip();
-         myToolTip.SetToolTip(this.updatemotorspedomconnectChkBox, "If checked, motorspeed will be sent to controller when connecting");
+         myToolTip.SetToolTip(this.updatemotorspeedonconnectChkBox, "If checked, motorspeed will be sent to controller when connecting");
 
          LoggingEnabled=false;
          updatingstepmodelistbox=false;
@@ -181,15 +172,15 @@ namespace VelviFen
          setmytooltips();
 
          LogMessageToFile(fn+": Adding comports to list");
-         comboBox1.Items.AddRange(SerialPort.GetPortNames());
+         comboBoxComPort.Items.AddRange(SerialPort.GetPortNames());
          ComPortName=Settings.Default.ComPortString;  // retrieves last saved com port name
-         index=comboBox1.FindString(ComPortName);
+         index=comboBoxComPort.FindString(ComPortName);
          if(index<0)
          {
             LogMessageToFile(fn+": No Comports found");
             statusmsg("Error - No Serial ports found");
          } else {
-            comboBox1.SelectedIndex=index;
+            comboBoxComPort.SelectedIndex=index;
          }
 
 
@@ -264,29 +255,29 @@ namespace VelviFen
             LogMessageToFile("Before conversion TempOffsetVal: = " + input);
             // Parsing uses en-US so the decimal separator is always '.', which is why commas were
             // replaced above; "1,5" becomes "1.5" instead of failing or reading as 15.
-            double input2 = double.Parse(input, newCulture);
-            LogMessageToFile("After conversion TempOffsetVal: = " + Convert.ToString(input2, newCulture));
+            double offset = double.Parse(input, newCulture);
+            LogMessageToFile("After conversion TempOffsetVal: = " + Convert.ToString(offset, newCulture));
 
             // The offset is clamped to the range -3.0 to 3.0, then rounded to two places, so an
             // entry of 4.567 is stored as 3 and -0.125 is stored as -0.12 or -0.13 depending on
             // its binary value.
-            if(input2<-3.0)
-               input2=-3.0;
-            if(input2>3.0)
-               input2=3.0;
+            if(offset<-3.0)
+               offset=-3.0;
+            if(offset>3.0)
+               offset=3.0;
 
-            LogMessageToFile("Before Rounding TempOffsetVal: = " + Convert.ToString(input2, newCulture));
+            LogMessageToFile("Before Rounding TempOffsetVal: = " + Convert.ToString(offset, newCulture));
 
-            TempOffsetVal=(float)Math.Round(input2, 2);
+            TempOffsetVal=(float)Math.Round(offset, 2);
 
             // The value is written back in en-US form so the next load parses it the same way
             // regardless of the system culture.
-            string input3=TempOffsetVal.ToString(newCulture);
-            Settings.Default.TempOffset=input3;
+            string offsettext=TempOffsetVal.ToString(newCulture);
+            Settings.Default.TempOffset=offsettext;
             Settings.Default.Save();
             Settings.Default.Reload();
 
-            LogMessageToFile("TempOffsetVal range checked: = " + input3);
+            LogMessageToFile("TempOffsetVal range checked: = " + offsettext);
 
          } catch(Exception conversionexception)
          {

@@ -135,7 +135,7 @@ namespace VelviFen
                             {
                                 // Any non-zero value, including a negative one, counts as moving.
                                 // On a FormatException ismoving is left unchanged.
-                                ismoving = Convert.ToInt32(responsestr) == (0) ? (false) : (true);
+                                ismoving = Convert.ToInt32(responsestr) != 0;
                             }
                             catch (FormatException)
                             {
@@ -330,7 +330,7 @@ namespace VelviFen
                             string responsestr = RecString.Substring(1, (RecString.Length - 2));
                             try
                             {
-                                ismoving = Convert.ToInt32(responsestr) == (0) ? (false) : (true);
+                                ismoving = Convert.ToInt32(responsestr) != 0;
                             }
                             catch (FormatException)
                             {
@@ -429,7 +429,7 @@ namespace VelviFen
                                 string responsestr = RecString.Substring(1, (RecString.Length - 2));
                                 try
                                 {
-                                    ismoving = Convert.ToInt32(responsestr) == (0) ? (false) : (true);
+                                    ismoving = Convert.ToInt32(responsestr) != 0;
                                 }
                                 catch (FormatException)
                                 {

@@ -368,7 +368,7 @@ namespace VelviFen
                                 StatusMsgBar.Update();
                                 // Waits between polls so the serial link is not queried
                                 // continuously while the focuser travels.
-                                PauseForTime(1, 000);
+                                PauseForTime(1, 0);
 
                                 sndCommand = ":01#";
                                 try

@@ -99,7 +99,7 @@ namespace VelviFen
         private void setmytooltips()
         {
             ToolTip tips = new ToolTip(components);
-            tips.SetToolTip(comboBox1, "Select the controller's serial port");
+            tips.SetToolTip(comboBoxComPort, "Select the controller's serial port");
             tips.SetToolTip(comportspeed, "Select the serial port speed");
             tips.SetToolTip(ConnectBtn, "Connect to the controller");
             tips.SetToolTip(DisconnectBtn, "Disconnect from the controller");
@@ -119,7 +119,7 @@ namespace VelviFen
             foreach (ToolStripItem item in new ToolStripItem[] { fileMenuItem, presetsMenuItem, backlashMenuItem, temperatureMenuItem, displayMenuItem })
                 item.Enabled = connected;
             ConnectBtn.Enabled = !connected;
-            comboBox1.Enabled = !connected;
+            comboBoxComPort.Enabled = !connected;
             comportspeed.Enabled = !connected;
             ConnectBtn.BackColor = connected ? ConnectColor : Color.LightGreen;
             DisconnectBtn.BackColor = connected ? Color.LightGreen : DisConnectColor;
@@ -185,12 +185,12 @@ namespace VelviFen
         {
             const string eventname = "Connect:";
             LogMessageToFile(eventname + " =START=========================================================");
-            if (comboBox1.SelectedItem == null)
+            if (comboBoxComPort.SelectedItem == null)
             {
                 statusmsg("Error - No Serial port selected");
                 return;
             }
-            ComPortName = comboBox1.SelectedItem.ToString();
+            ComPortName = comboBoxComPort.SelectedItem.ToString();
             Settings.Default.ComPortString = ComPortName;
             Settings.Default.Save();
             serialPort1 = new SerialPort(ComPortName, ComPortBaudRate);

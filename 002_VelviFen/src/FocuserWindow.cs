@@ -48,7 +48,7 @@ namespace VelviFen
         private ToolStripMenuItem disableTempLoggingMenuItem;
         private ToolStripMenuItem enablePositionLoggingMenuItem;
         private ToolStripMenuItem disablePositionLoggingMenuItem;
-        private ComboBox comboBox1;
+        private ComboBox comboBoxComPort;
         private ListBox comportspeed;
         private Button ConnectBtn;
         private Button DisconnectBtn;
@@ -64,7 +64,7 @@ namespace VelviFen
         private RadioButton msSlowrb;
         private RadioButton msMedrb;
         private RadioButton msFastrb;
-        private CheckBox updatemotorspedomconnectChkBox;
+        private CheckBox updatemotorspeedonconnectChkBox;
         private TextBox TempOffsetTxtBox;
         private System.Windows.Forms.Timer joggingTimer;
         private System.Windows.Forms.Timer ClearStatusMsgTimer;
@@ -151,8 +151,8 @@ namespace VelviFen
             this.menuStrip1.Items.AddRange(new ToolStripItem[] { this.fileMenuItem, this.presetsMenuItem, this.backlashMenuItem,
                 this.temperatureMenuItem, this.displayMenuItem, this.loggingMenuItem });
 
-            this.comboBox1 = Place(new ComboBox(), "", 10, 35, 160, 24);
-            this.comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.comboBoxComPort = Place(new ComboBox(), "", 10, 35, 160, 24);
+            this.comboBoxComPort.DropDownStyle = ComboBoxStyle.DropDownList;
             this.comportspeed = Place(new ListBox(), "", 180, 35, 90, 60);
             this.comportspeed.Items.AddRange(new object[] { "9600", "14400", "19200", "28800", "38400", "57600", "115200" });
             this.ConnectBtn = Place(new Button(), "Connect", 280, 35, 90, 26);
@@ -188,9 +188,9 @@ namespace VelviFen
             this.msSlowrb = Place(new RadioButton(), "Slow", 10, 20, 60, 22);
             this.msMedrb = Place(new RadioButton(), "Medium", 70, 20, 70, 22);
             this.msFastrb = Place(new RadioButton(), "Fast", 140, 20, 60, 22);
-            this.updatemotorspedomconnectChkBox = Place(new CheckBox(), "Send on connect", 10, 45, 150, 22);
+            this.updatemotorspeedonconnectChkBox = Place(new CheckBox(), "Send on connect", 10, 45, 150, 22);
             this.mSpeedgb = Place(new GroupBox(), "Motor speed", 10, 215, 210, 75);
-            this.mSpeedgb.Controls.AddRange(new Control[] { this.msSlowrb, this.msMedrb, this.msFastrb, this.updatemotorspedomconnectChkBox });
+            this.mSpeedgb.Controls.AddRange(new Control[] { this.msSlowrb, this.msMedrb, this.msFastrb, this.updatemotorspeedonconnectChkBox });
             this.TempOffsetTxtBox = Place(new TextBox(), "", 230, 225, 60, 24);
             this.TempOffsetTxtBox.Text = Properties.Settings.Default.TempOffset;
             this.TempOffsetTxtBox.DataBindings.Add(new Binding("Text", Properties.Settings.Default, "TempOffset", true, DataSourceUpdateMode.OnPropertyChanged));
@@ -208,7 +208,7 @@ namespace VelviFen
             this.TempRefreshTimer = new System.Windows.Forms.Timer(this.components);
 
             this.ClientSize = new Size(480, 350);
-            this.Controls.AddRange(new Control[] { this.comboBox1, this.comportspeed, this.ConnectBtn, this.DisconnectBtn, this.Exitbtn,
+            this.Controls.AddRange(new Control[] { this.comboBoxComPort, this.comportspeed, this.ConnectBtn, this.DisconnectBtn, this.Exitbtn,
                 this.PositionTxtBx, this.SetPosition, this.haltbtn, this.MaxPosTxBox, this.jogBar, this.stepmodeListBox,
                 this.ReverseDirectionChkBox, this.CoilPwrChkBox, this.CFChkBox, this.mSpeedgb, this.TempOffsetTxtBox,
                 this.RefreshTempTimerChkBox, this.RefreshPositionTimerChkBox, this.StatusMsgBar, this.menuStrip1 });

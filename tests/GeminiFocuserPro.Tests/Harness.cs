@@ -134,7 +134,7 @@ namespace GeminiFocuserPro.Tests
 
         public static void Connect(VelviFen.Focuser form)
         {
-            ComboBox ports = Field<ComboBox>(form, "comboBox1");
+            ComboBox ports = Field<ComboBox>(form, "comboBoxComPort");
             if (!ports.Items.Contains(Port))
                 ports.Items.Add(Port);
             ports.SelectedItem = Port;
