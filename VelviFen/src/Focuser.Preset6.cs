@@ -17,21 +17,21 @@ namespace VelviFen
         /// </summary>
         private void gotoPreset6MenuItem_Click(object sender, EventArgs e)
         {
-            string strCommand = "gotoPreset6";
-            LogMessageToFile(strCommand + " =START=========================================================");
+            string eventname = "gotoPreset6";
+            LogMessageToFile(eventname + " =START=========================================================");
             StatusMsgBar.Clear();
             StatusMsgBar.Update();
             if (serialPort1.IsOpen)
             {
-                LogMessageToFile(strCommand + ": Serial Port is Open");
+                LogMessageToFile(eventname + ": Serial Port is Open");
                 if (ConnectedState)
                 {
-                    LogMessageToFile(strCommand + ": ConnectedState is true");
-                    LogMessageToFile(strCommand + ": Check if TC is ON");
+                    LogMessageToFile(eventname + ": ConnectedState is true");
+                    LogMessageToFile(eventname + ": Check if TC is ON");
                     if (Properties.Settings.Default.TempCEnabled == false)
                     {
-                        LogMessageToFile(strCommand + ": Temperature compensation is OFF"); // is off
-                        LogMessageToFile(strCommand + ": Get is moving status");
+                        LogMessageToFile(eventname + ": Temperature compensation is OFF"); // is off
+                        LogMessageToFile(eventname + ": Get is moving status");
                         StatusMsgBar.Text = "Get is moving status";
                         StatusMsgBar.Update();
                         #region Get is moving
@@ -71,10 +71,10 @@ namespace VelviFen
                         {
                             sermutex.ReleaseMutex();
                             MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                            LogMessageToFile(strCommand + " Timeout Exception for command :" + command);
-                            LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                            LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                            LogMessageToFile(strCommand + " Comport will be disconnected");
+                            LogMessageToFile(eventname + " Timeout Exception for command :" + command);
+                            LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                            LogMessageToFile(eventname + " Comport will be disconnected");
                             StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond" + "\nDisconnecting";
                             StatusMsgBar.Update();
                             serialPort1.Close();
@@ -87,10 +87,10 @@ namespace VelviFen
                         {
                             sermutex.ReleaseMutex();
                             MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                            LogMessageToFile(strCommand + " IO Exception for command :" + command);
-                            LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                            LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                            LogMessageToFile(strCommand + " Comport will be disconnected");
+                            LogMessageToFile(eventname + " IO Exception for command :" + command);
+                            LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                            LogMessageToFile(eventname + " Comport will be disconnected");
                             StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                             StatusMsgBar.Update();
                             serialPort1.Close();
@@ -101,10 +101,10 @@ namespace VelviFen
                         {
                             sermutex.ReleaseMutex();
                             MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                            LogMessageToFile(strCommand + " Exception for command :" + command);
-                            LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                            LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                            LogMessageToFile(strCommand + " Comport will be disconnected");
+                            LogMessageToFile(eventname + " Exception for command :" + command);
+                            LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                            LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                            LogMessageToFile(eventname + " Comport will be disconnected");
                             StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                             StatusMsgBar.Update();
                             serialPort1.Close();
@@ -119,7 +119,7 @@ namespace VelviFen
                             // Substring below strips exactly one trailing character. Example: a
                             // reply read as "X1" becomes "X1#", and Substring(1, 1) gives "1".
                             RecString = RecString + "#";
-                            LogMessageToFile(strCommand + ": response = " + RecString);
+                            LogMessageToFile(eventname + ": response = " + RecString);
                             // Drops the first character of the reply and the terminator. A
                             // one-character reply such as "X" yields "", which Convert.ToInt32
                             // rejects with a FormatException.
@@ -132,7 +132,7 @@ namespace VelviFen
                             {
                                 StatusMsgBar.Text = "Conversion error for is moving";
                                 StatusMsgBar.Update();
-                                LogMessageToFile(strCommand + ": Error converting ismoving : " + data);
+                                LogMessageToFile(eventname + ": Error converting ismoving : " + data);
                             }
                         }
                         else
@@ -145,7 +145,7 @@ namespace VelviFen
                         // user is told to wait and nothing is sent.
                         if (ismoving == false) // if not moving
                         {
-                            LogMessageToFile(strCommand + ": Focuser is NOT moving");
+                            LogMessageToFile(eventname + ": Focuser is NOT moving");
                             StatusMsgBar.Text = "Focuser is NOT moving";
                             StatusMsgBar.Update();
                             // The saved preset is clamped into 0..maxSteps before it is sent.
@@ -154,23 +154,23 @@ namespace VelviFen
                             targetposition = Convert.ToInt64(Properties.Settings.Default.PresetPosition6);
                             if (targetposition < 0)
                             {
-                                LogMessageToFile(strCommand + ": Target position cannot be negative: " + targetposition.ToString());
+                                LogMessageToFile(eventname + ": Target position cannot be negative: " + targetposition.ToString());
                                 StatusMsgBar.Text = "Target position cannot be negative: " + targetposition.ToString();
                                 StatusMsgBar.Update();
                                 targetposition = 0;
                             }
                             if (targetposition > maxSteps)
                             {
-                                LogMessageToFile(strCommand + ": Target position cannot be > maxsteps: " + targetposition.ToString());
+                                LogMessageToFile(eventname + ": Target position cannot be > maxsteps: " + targetposition.ToString());
                                 StatusMsgBar.Text = "Target position cannot be > maxsteps: " + targetposition.ToString();
                                 StatusMsgBar.Update();
                                 targetposition = maxSteps;
                             }
-                            LogMessageToFile(strCommand + ": Send target position: " + targetposition.ToString());
+                            LogMessageToFile(eventname + ": Send target position: " + targetposition.ToString());
                             #region Set Target Position
                             // The target goes out as decimal text between ":05" and "#". Example:
                             // position 4500 is sent as ":054500#".
-                            string targetpos = ":05" + targetposition.ToString() + "#";
+                            string movecommand = ":05" + targetposition.ToString() + "#";
                             try
                             {
                                 sermutex.WaitOne();
@@ -182,7 +182,7 @@ namespace VelviFen
                                 }
                                 // This command is write-only. No reply is read, so a timeout here
                                 // can only come from the write itself.
-                                serialPort1.Write(targetpos);
+                                serialPort1.Write(movecommand);
                                 // Discards any acknowledgement the controller may send, so the
                                 // following moving query reads only its own reply.
                                 serialPort1.DiscardInBuffer();
@@ -196,10 +196,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " Timeout Exception for command :" + targetpos);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + movecommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond" + "\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -210,10 +210,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " IO Exception for command :" + targetpos);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + movecommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -224,10 +224,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " Exception for command :" + targetpos);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + movecommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -246,12 +246,12 @@ namespace VelviFen
                             ismoving = true;
 
                             #region get if focuser is Moving
-                            LogMessageToFile(strCommand + ": Get if focuser is moving");
+                            LogMessageToFile(eventname + ": Get if focuser is moving");
                             try
                             {
-                                // targetpos is reused for the moving query, so the catch blocks
+                                // movecommand is reused for the moving query, so the catch blocks
                                 // below log ":01#" and not the target command.
-                                targetpos = ":01#"; //is focuser moving
+                                movecommand = ":01#"; //is focuser moving
                                 sermutex.WaitOne();
                                 serialPort1.DiscardInBuffer();
                                 if (Properties.Settings.Default.ControllerIsAMicro)
@@ -259,7 +259,7 @@ namespace VelviFen
                                     serialPort1.DtrEnable = true;
                                     serialPort1.RtsEnable = true;
                                 }
-                                serialPort1.Write(targetpos);
+                                serialPort1.Write(movecommand);
                                 RecString = serialPort1.ReadTo("#");
                                 serialPort1.DiscardInBuffer();
                                 if (Properties.Settings.Default.ControllerIsAMicro)
@@ -272,10 +272,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " Timeout Exception for command :" + targetpos);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + movecommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond" + "\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -286,10 +286,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " IO Exception for command :" + targetpos);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + movecommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -300,10 +300,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " Exception for command :" + targetpos);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + movecommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -315,25 +315,25 @@ namespace VelviFen
                             if (RecString != "")
                             {
                                 RecString = RecString + "#";
-                                LogMessageToFile(strCommand + ": response = " + RecString);
+                                LogMessageToFile(eventname + ": response = " + RecString);
                                 string data = RecString.Substring(1, RecString.Length - 2);
                                 try { ismoving = (Convert.ToInt32(data) != 0); }
                                 catch (FormatException)
                                 {
                                     StatusMsgBar.Text = "Conversion error for is moving";
                                     StatusMsgBar.Update();
-                                    LogMessageToFile(strCommand + ": Error converting ismoving : " + data);
+                                    LogMessageToFile(eventname + ": Error converting ismoving : " + data);
                                 }
                             }
                             else
                             {
                                 StatusMsgBar.Text = "Is moving - No response from controller";
                                 StatusMsgBar.Update();
-                                LogMessageToFile(strCommand + ": No response from controller");
+                                LogMessageToFile(eventname + ": No response from controller");
                             }
                             #endregion
                             #region wait whilst Moving
-                            LogMessageToFile(strCommand + ": Wait whilst focuser is moving");
+                            LogMessageToFile(eventname + ": Wait whilst focuser is moving");
                             // Polls once a second until the controller reports zero. The loop only
                             // ends on a reply that converts to 0 or on a serial error. An empty or
                             // unparsable reply leaves ismoving true, and polling continues.
@@ -368,10 +368,10 @@ namespace VelviFen
                                 {
                                     sermutex.ReleaseMutex();
                                     MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                    LogMessageToFile(strCommand + " Timeout Exception for command :" + movingcmd);
-                                    LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                    LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                    LogMessageToFile(strCommand + " Comport will be disconnected");
+                                    LogMessageToFile(eventname + " Timeout Exception for command :" + movingcmd);
+                                    LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                    LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                    LogMessageToFile(eventname + " Comport will be disconnected");
                                     StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond" + "\nDisconnecting";
                                     StatusMsgBar.Update();
                                     serialPort1.Close();
@@ -382,10 +382,10 @@ namespace VelviFen
                                 {
                                     sermutex.ReleaseMutex();
                                     MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                    LogMessageToFile(strCommand + " IO Exception for command :" + movingcmd);
-                                    LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                    LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                    LogMessageToFile(strCommand + " Comport will be disconnected");
+                                    LogMessageToFile(eventname + " IO Exception for command :" + movingcmd);
+                                    LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                    LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                    LogMessageToFile(eventname + " Comport will be disconnected");
                                     StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                     StatusMsgBar.Update();
                                     serialPort1.Close();
@@ -396,10 +396,10 @@ namespace VelviFen
                                 {
                                     sermutex.ReleaseMutex();
                                     MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                    LogMessageToFile(strCommand + " Exception for command :" + movingcmd);
-                                    LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                    LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                    LogMessageToFile(strCommand + " Comport will be disconnected");
+                                    LogMessageToFile(eventname + " Exception for command :" + movingcmd);
+                                    LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                    LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                    LogMessageToFile(eventname + " Comport will be disconnected");
                                     StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                     StatusMsgBar.Update();
                                     serialPort1.Close();
@@ -409,21 +409,21 @@ namespace VelviFen
                                 if (RecString != "")
                                 {
                                     RecString = RecString + "#";
-                                    LogMessageToFile(strCommand + ": response = " + RecString);
+                                    LogMessageToFile(eventname + ": response = " + RecString);
                                     string data = RecString.Substring(1, RecString.Length - 2);
                                     try { ismoving = (Convert.ToInt32(data) != 0); }
                                     catch (FormatException)
                                     {
                                         StatusMsgBar.Text = "Conversion error for is moving";
                                         StatusMsgBar.Update();
-                                        LogMessageToFile(strCommand + ": Error converting ismoving : " + data);
+                                        LogMessageToFile(eventname + ": Error converting ismoving : " + data);
                                     }
                                 }
                                 else
                                 {
                                     StatusMsgBar.Text = "Is moving - No response from controller";
                                     StatusMsgBar.Update();
-                                    LogMessageToFile(strCommand + ": No response from controller");
+                                    LogMessageToFile(eventname + ": No response from controller");
                                 }
                                 #endregion
                             }
@@ -432,13 +432,13 @@ namespace VelviFen
                             // the position read below is final.
                             StatusMsgBar.Text = "Focuser has stopped";
                             StatusMsgBar.Update();
-                            LogMessageToFile(strCommand + ": focuser has stopped");
+                            LogMessageToFile(eventname + ": focuser has stopped");
                             #region Get Position
-                            LogMessageToFile(strCommand + ": Get Position");
+                            LogMessageToFile(eventname + ": Get Position");
                             // Position query. The reply goes through the same framing as the
                             // moving query: first character and terminator are dropped before
                             // conversion.
-                            string command1 = ":00#";
+                            string positioncommand = ":00#";
                             try
                             {
                                 sermutex.WaitOne();
@@ -448,7 +448,7 @@ namespace VelviFen
                                     serialPort1.DtrEnable = true;
                                     serialPort1.RtsEnable = true;
                                 }
-                                serialPort1.Write(command1);
+                                serialPort1.Write(positioncommand);
                                 RecString = serialPort1.ReadTo("#");
                                 serialPort1.DiscardInBuffer();
                                 if (Properties.Settings.Default.ControllerIsAMicro)
@@ -461,10 +461,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " Timeout Exception for command :" + command1);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Timeout Exception for command :" + positioncommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Serial Port timeout - Controller did not respond" + "\nDisconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -475,10 +475,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " IO Exception for command :" + command1);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " IO Exception for command :" + positioncommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: IO Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -489,10 +489,10 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                LogMessageToFile(strCommand + " Exception for command :" + command1);
-                                LogMessageToFile(strCommand + " Error message: " + ex.ToString());
-                                LogMessageToFile(strCommand + " Closing and disconnecting ComPort:" + ComPortName);
-                                LogMessageToFile(strCommand + " Comport will be disconnected");
+                                LogMessageToFile(eventname + " Exception for command :" + positioncommand);
+                                LogMessageToFile(eventname + " Error message: " + ex.ToString());
+                                LogMessageToFile(eventname + " Closing and disconnecting ComPort:" + ComPortName);
+                                LogMessageToFile(eventname + " Comport will be disconnected");
                                 StatusMsgBar.Text = "Error: Exception for Serial Port - Disconnecting";
                                 StatusMsgBar.Update();
                                 serialPort1.Close();
@@ -502,7 +502,7 @@ namespace VelviFen
                             if (RecString != "")
                             {
                                 RecString = RecString + "#";
-                                LogMessageToFile(strCommand + ": response = " + RecString);
+                                LogMessageToFile(eventname + ": response = " + RecString);
                                 string data = RecString.Substring(1, RecString.Length - 2);
                                 try
                                 {
@@ -514,26 +514,26 @@ namespace VelviFen
                                     PositionTxtBx.Update();
                                     StatusMsgBar.Text = "Move completed";
                                     StatusMsgBar.Update();
-                                    LogMessageToFile(strCommand + ": Move completed: Position = " + focuserpos.ToString());
+                                    LogMessageToFile(eventname + ": Move completed: Position = " + focuserpos.ToString());
                                 }
                                 catch (FormatException)
                                 {
                                     StatusMsgBar.Text = "Conversion error for Get Position";
                                     StatusMsgBar.Update();
-                                    LogMessageToFile(strCommand + ": Error converting focuser position : " + data);
+                                    LogMessageToFile(eventname + ": Error converting focuser position : " + data);
                                 }
                             }
                             else
                             {
                                 StatusMsgBar.Text = "Get Position - No response from controller";
                                 StatusMsgBar.Update();
-                                LogMessageToFile(strCommand + ": No response from controller");
+                                LogMessageToFile(eventname + ": No response from controller");
                             }
                             #endregion
                         }
                         else
                         {
-                            LogMessageToFile(strCommand + ": ERROR Focuser is moving");
+                            LogMessageToFile(eventname + ": ERROR Focuser is moving");
                             StatusMsgBar.Text = "Please wait till the focuser has stopped moving";
                             StatusMsgBar.Update();
                         }
@@ -543,7 +543,7 @@ namespace VelviFen
                         // With temperature compensation on, the move is refused, and the text box
                         // is reset to the last known focuserpos in case it shows a different
                         // value.
-                        LogMessageToFile(strCommand + ": ERROR CANNOT SET POSITION WHEN TC IS ON");
+                        LogMessageToFile(eventname + ": ERROR CANNOT SET POSITION WHEN TC IS ON");
                         StatusMsgBar.Text = "Cannot set focuser Position when TC is ON";
                         StatusMsgBar.Update();
                         PositionTxtBx.Text = focuserpos.ToString();
@@ -553,7 +553,7 @@ namespace VelviFen
                 }
                 else       // do NOT update focuserpos and notify message
                 {
-                    LogMessageToFile(strCommand + ": ALERT FOCUSER NOT CONNECTED");
+                    LogMessageToFile(eventname + ": ALERT FOCUSER NOT CONNECTED");
                     StatusMsgBar.Text = "The focuser is not connected.";
                     StatusMsgBar.Update();
                 }
@@ -561,7 +561,7 @@ namespace VelviFen
             else
             {
                 LogMessageToFile("---------------------------------------------------------------------");
-                LogMessageToFile(strCommand + ": ERROR: SERIAL PORT IS CLOSED: INVOKING DISCONNECT EVENT HANDLER");
+                LogMessageToFile(eventname + ": ERROR: SERIAL PORT IS CLOSED: INVOKING DISCONNECT EVENT HANDLER");
                 LogMessageToFile("---------------------------------------------------------------------");
                 StatusMsgBar.Text = "Error: Serial port not open.";
                 StatusMsgBar.Update();
@@ -569,7 +569,7 @@ namespace VelviFen
                 // the UI state matches the port.
                 this.Invoke(new EventHandler(DisconnectBtn_Click));
             }
-            LogMessageToFile(strCommand + " =END===========================================================");
+            LogMessageToFile(eventname + " =END===========================================================");
         }
         #endregion gotoPreset6MenuItem_Click
     }
