@@ -475,10 +475,10 @@ namespace VelviFen
                                 // which is reported like the halt handler does.
                                 try
                                 {
-                                    VelviFen.Focuser.focuserpos = Convert.ToInt32(RecString.Substring(1, RecString.Length - 2));
+                                    focuserpos = Convert.ToInt32(RecString.Substring(1, RecString.Length - 2));
                                     // The static position is updated first, then mirrored to the
                                     // text box.
-                                    PositionTxtBx.Text = VelviFen.Focuser.focuserpos.ToString();
+                                    PositionTxtBx.Text = focuserpos.ToString();
                                     PositionTxtBx.Update();
                                 }
                                 catch (FormatException)

@@ -115,12 +115,12 @@ namespace VelviFen
                         }
                         // An empty reply leaves ismoving at whatever value it held before this
                         // call.
-                        if ((RecString != ""))
+                        if (RecString != "")
                         {
                             // The "#" stripped by ReadTo is put back so the Substring below drops
                             // exactly the first character and the terminator. For example, a read
                             // of "x1" becomes "x1#", and Substring(1, 1) gives "1".
-                            RecString = (RecString + "#");
+                            RecString = RecString + "#";
                             LogMessageToFile(ROUTINENAME + ": response = " + RecString);
                             // A one-character read such as "1" becomes "1#". Substring(1, 0) then
                             // gives "", and the conversion below throws FormatException for it.
@@ -153,14 +153,14 @@ namespace VelviFen
                             // For example, with maxSteps 60000 a preset of 70000 is sent as 60000,
                             // and -5 is sent as 0.
                             targetposition = System.Convert.ToInt64(VelviFen.Properties.Settings.Default.PresetPosition4);
-                            if ((targetposition < 0))
+                            if (targetposition < 0)
                             {
                                 LogMessageToFile(ROUTINENAME + ": Target position cannot be negative: " + targetposition.ToString());
                                 StatusMsgBar.Text = ("Target position cannot be negative: " + targetposition.ToString());
                                 StatusMsgBar.Update();
                                 targetposition = 0;
                             }
-                            if ((targetposition > maxSteps))
+                            if (targetposition > maxSteps)
                             {
                                 LogMessageToFile(ROUTINENAME + ": Target position cannot be > maxsteps: " + targetposition.ToString());
                                 StatusMsgBar.Text = ("Target position cannot be > maxsteps: " + targetposition.ToString());
@@ -169,7 +169,7 @@ namespace VelviFen
                             }
                             LogMessageToFile(ROUTINENAME + ": Send target position: " + targetposition.ToString());
                             // Move command, for example ":05" + "12345" + "#" gives ":0512345#".
-                            string tsscmd = (":05" + (targetposition.ToString() + "#"));
+                            string movecommand = ":05" + targetposition.ToString() + "#";
                             try
                             {
                                 sermutex.WaitOne();
@@ -181,7 +181,7 @@ namespace VelviFen
                                 }
                                 // The move command is written without reading a reply. The discard
                                 // that follows clears whatever the controller returns to it.
-                                serialPort1.Write(tsscmd);
+                                serialPort1.Write(movecommand);
                                 serialPort1.DiscardInBuffer();
                                 if (VelviFen.Properties.Settings.Default.ControllerIsAMicro)
                                 {
@@ -193,7 +193,7 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 System.Windows.Forms.MessageBox.Show("Timeout Exception: No response from controller.", "StarFocuserPro", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                                LogMessageToFile(ROUTINENAME + " Timeout Exception for command :" + tsscmd);
+                                LogMessageToFile(ROUTINENAME + " Timeout Exception for command :" + movecommand);
                                 LogMessageToFile(ROUTINENAME + " Error message: " + TimeoutPortExcp);
                                 LogMessageToFile(ROUTINENAME + " Closing and disconnecting ComPort:" + ComPortName);
                                 LogMessageToFile(ROUTINENAME + " Comport will be disconnected");
@@ -207,7 +207,7 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 System.Windows.Forms.MessageBox.Show("IO Exception: There is an issue with the serial port.", "StarFocuserPro", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                                LogMessageToFile(ROUTINENAME + " IO Exception for command :" + tsscmd);
+                                LogMessageToFile(ROUTINENAME + " IO Exception for command :" + movecommand);
                                 LogMessageToFile(ROUTINENAME + " Error message: " + IOPortExcp);
                                 LogMessageToFile(ROUTINENAME + " Closing and disconnecting ComPort:" + ComPortName);
                                 LogMessageToFile(ROUTINENAME + " Comport will be disconnected");
@@ -221,7 +221,7 @@ namespace VelviFen
                             {
                                 sermutex.ReleaseMutex();
                                 System.Windows.Forms.MessageBox.Show("Exception: There is an issue with the serial port.", "StarFocuserPro", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                                LogMessageToFile(ROUTINENAME + " Exception for command :" + tsscmd);
+                                LogMessageToFile(ROUTINENAME + " Exception for command :" + movecommand);
                                 LogMessageToFile(ROUTINENAME + " Error message: " + PortExcp);
                                 LogMessageToFile(ROUTINENAME + " Closing and disconnecting ComPort:" + ComPortName);
                                 LogMessageToFile(ROUTINENAME + " Comport will be disconnected");
@@ -307,9 +307,9 @@ namespace VelviFen
                             }
                             // The parsing here matches the first query. An empty or unparsable
                             // reply leaves ismoving true, so the wait loop below starts.
-                            if ((RecString != ""))
+                            if (RecString != "")
                             {
-                                RecString = (RecString + "#");
+                                RecString = RecString + "#";
                                 LogMessageToFile(ROUTINENAME + ": response = " + RecString);
                                 string ResponseWithoutSymbols = RecString.Substring(1, (RecString.Length - 2));
                                 try
@@ -409,9 +409,9 @@ namespace VelviFen
                                     this.Invoke(new System.EventHandler(DisconnectBtn_Click));
                                     return;
                                 }
-                                if ((RecString != ""))
+                                if (RecString != "")
                                 {
-                                    RecString = (RecString + "#");
+                                    RecString = RecString + "#";
                                     LogMessageToFile(ROUTINENAME + ": response = " + RecString);
                                     string ResponseWithoutSymbols = RecString.Substring(1, (RecString.Length - 2));
                                     try
@@ -502,9 +502,9 @@ namespace VelviFen
                                 this.Invoke(new System.EventHandler(DisconnectBtn_Click));
                                 return;
                             }
-                            if ((RecString != ""))
+                            if (RecString != "")
                             {
-                                RecString = (RecString + "#");
+                                RecString = RecString + "#";
                                 LogMessageToFile(ROUTINENAME + ": response = " + RecString);
                                 string ResponseWithoutSymbols = RecString.Substring(1, (RecString.Length - 2));
                                 try
